@@ -1,0 +1,7 @@
+namespace BravatoHelper.Core.Interface
+{
+    public interface IRequirement
+    {
+        bool Check();
+    }
+}
