@@ -44,6 +44,14 @@ namespace SDKDownloader.Pages
                     txtBlock_Status.Text = "已选择.net 4.5";
                     DownloadUrl = "http://onlinedownload2.com/d/livedownload.aspx?SDKType=.net&version=4.5.2";
                     break;
+                case "8.0":
+                    txtBlock_Status.Text = "已选择SDK 8.0";
+                    DownloadUrl = "http://onlinedownload2.com/d/livedownload.aspx?SDKType=sdk&version=8.0";
+                    break;
+                case "7.1":
+                    txtBlock_Status.Text = "已选择SDK 7.1";
+                    DownloadUrl = "http://onlinedownload2.com/d/livedownload.aspx?SDKType=sdk&version=7.1";
+                    break;
                 default:
                     return;
 

@@ -35,11 +35,11 @@ namespace SDKDownloader.Pages
             }
             else if (aa == ".NETFramework4.0")
             {
-                this.Content = new DownLoadDotNet("40");
+                this.Content = new DownLoadDotNet("4.0");
             }
             else if (aa == ".NETFramework4.5")
             {
-                this.Content = new DownLoadDotNet("45");
+                this.Content = new DownLoadDotNet("4.5");
             }
         }
 

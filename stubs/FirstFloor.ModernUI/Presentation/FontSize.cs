@@ -1,0 +1,10 @@
+// Stand-in for Modern UI's FontSize choice, applied through AppearanceManager.
+
+namespace FirstFloor.ModernUI.Presentation
+{
+    public enum FontSize
+    {
+        Large,
+        Small
+    }
+}
