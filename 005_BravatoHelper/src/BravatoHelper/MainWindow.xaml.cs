@@ -132,7 +132,7 @@ namespace BravatoHelper
             // The stored value must hold at least three comma-separated entries, each a number
             // from 0 to 255. Fewer entries make color[2] throw, and other values make
             // Convert.ToByte throw.
-            color = this.configManager.GetPluginConfiguration("FirstFloor.ModernUI", "Appearance", "ThemeSource", string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            color = this.configManager.GetPluginConfiguration(DefConfigurationKey.P_elementColor, DefConfigurationKey.P_elementColorDefValue).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             AppearanceManager.Current.AccentColor = Color.FromRgb(Convert.ToByte(color[0]), Convert.ToByte(color[1]), Convert.ToByte(color[2]));
 
             // A stored "Normal" selects FontSize.Large, and any other value selects
@@ -264,11 +264,11 @@ namespace BravatoHelper
             };
 
             // The menu and the title bar point to the same page source.
-            settingsGroup.Links.Add(new Link { DisplayName = "settings", Source = new Uri("/Settings/Default;component/SettingsPage.xaml", UriKind.RelativeOrAbsolute) });
+            settingsGroup.Links.Add(new Link { DisplayName = "settings", Source = new Uri("/BravatoHelper;component/FirstFloor/ModernUI/App/Pages/Settings.xaml", UriKind.RelativeOrAbsolute) });
 
             this.MenuLinkGroups.Add(settingsGroup);
 
-            this.TitleLinks.Add(new Link { DisplayName = "settings", Source = new Uri("/Settings/Default;component/SettingsPage.xaml", UriKind.RelativeOrAbsolute) }); 
+            this.TitleLinks.Add(new Link { DisplayName = "settings", Source = new Uri("/BravatoHelper;component/FirstFloor/ModernUI/App/Pages/Settings.xaml", UriKind.RelativeOrAbsolute) }); 
         }
 
         /// <summary>
