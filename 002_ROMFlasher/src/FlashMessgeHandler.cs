@@ -60,7 +60,7 @@ namespace ROMFlasher
             {
                 // The length is measured to the first "]", so the line must have a "]" after the
                 // last "Flash:". Otherwise the length is negative and Substring throws.
-                message = message.Substring(message.LastIndexOf("Flash:") + 1, message.IndexOf("]") - message.LastIndexOf("Flash:") - 1);
+                message = message.Substring(message.LastIndexOf("Flash:") + "Flash:".Length, message.IndexOf("]") - message.LastIndexOf("Flash:") - "Flash:".Length);
                 // Parses with the current culture and throws if the cut text is not a number.
                 return Convert.ToDouble(message);
             }
