@@ -260,14 +260,12 @@ namespace TorriVex
                 return;
             }
 
-            // The entry leaves the list before its folder is deleted. The folder is XAPSFOLD
-            // (default: the app base directory) plus the file name without its extension, for
+            // The entry leaves the list before its folder is deleted. The folder is the package's
+            // CacheFolder, where it was extracted, plus the file name without its extension, for
             // example "Game.xap" gives "<folder>\Game".
             vm.RemoveItem(curretXAP);
 
-            string xapFolder = ConfigurationManager.GetPluginConfiguration<string>("XAPSFOLD", "XAPs", "", AppDomain.CurrentDomain.BaseDirectory);
-
-            System.IO.Directory.Delete(string.Format(@"{0}\{1}", xapFolder, System.IO.Path.GetFileNameWithoutExtension(curretXAP.FileName)), true);
+            System.IO.Directory.Delete(string.Format(@"{0}\{1}", curretXAP.CacheFolder, System.IO.Path.GetFileNameWithoutExtension(curretXAP.FileName)), true);
 
             grid_showmessage.DataContext = null;
         }
@@ -409,19 +407,18 @@ namespace TorriVex
         /// </summary>
         private void btn_Clear_Click(object e, RoutedEventArgs o)
         {
-            // Each extracted folder is deleted only if it exists, so entries whose folder is
-            // already gone are skipped without error.
-            string xapFolder = ConfigurationManager.GetPluginConfiguration<string>("XAPSFOLD", "XAPs", "", AppDomain.CurrentDomain.BaseDirectory);
+            // Each extracted folder (under the entry's CacheFolder) is deleted only if it exists, so
+            // entries whose folder is already gone are skipped without error.
             if (dg_list != null && dg_list.Items.Count > 0)
             {
                 foreach (object item in dg_list.Items)
                 {
                     XAPClass temp = item as XAPClass;//转成配置模块
                     if (System.IO.Directory.Exists(
-                        string.Format(@"{0}\{1}", xapFolder, System.IO.Path.GetFileNameWithoutExtension(temp.FileName))))
+                        string.Format(@"{0}\{1}", temp.CacheFolder, System.IO.Path.GetFileNameWithoutExtension(temp.FileName))))
                     {
                         System.IO.Directory.Delete(
-                        string.Format(@"{0}\{1}", xapFolder, System.IO.Path.GetFileNameWithoutExtension(temp.FileName)), true);
+                        string.Format(@"{0}\{1}", temp.CacheFolder, System.IO.Path.GetFileNameWithoutExtension(temp.FileName)), true);
                     }
                 }
             }

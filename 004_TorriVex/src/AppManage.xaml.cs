@@ -183,7 +183,7 @@ BuildNumber = 0)]
         this.appview.loaddatabg = new BackgroundWorker();
         this.appview.loaddatabg.RunWorkerCompleted += this.loaddata_RunWorkerCompleted;
         // An empty path asks the view model for the app list rather than a folder listing.
-        this.appview.runload(@"", @"正在加载应用!");
+        this.appview.runload(@"", @"AppList");
       }
     }
 
@@ -207,7 +207,7 @@ BuildNumber = 0)]
       {
         this.appview.loaddatabg = new BackgroundWorker();
         this.appview.loaddatabg.RunWorkerCompleted += this.loadfiles_RunWorkerCompleted;
-        this.appview.runload(this.txt_path.Text, @"正在刷新数据!");
+        this.appview.runload(this.txt_path.Text, @"FileList");
       }
     }
 
@@ -393,7 +393,7 @@ BuildNumber = 0)]
       {
         this.appview.loaddatabg = new BackgroundWorker();
         this.appview.loaddatabg.RunWorkerCompleted += this.loadfiles_RunWorkerCompleted;
-        this.appview.runload("", @"正在读取应用目录!");
+        this.appview.runload("", @"FileList");
       }
     }
 

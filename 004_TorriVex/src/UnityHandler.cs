@@ -98,10 +98,8 @@ namespace TorriVex
         {
             get
             {
-                // The leading backslash makes Path.Combine return "\System32\GpdAppMgr.dll" by
-                // itself, so the check is made on the current drive's root, not under the Windows
-                // folder.
-                string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), @"\System32\GpdAppMgr.dll");
+                // The check looks for System32\GpdAppMgr.dll under the Windows folder.
+                string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), @"System32\GpdAppMgr.dll");
                 return File.Exists(path);
 
             }
@@ -486,8 +484,8 @@ namespace TorriVex
                 {
                     // The folder must exist before the recursive call, because ReceiveFile writes
                     // into it and does not create parent folders here. GetPath keeps a leading
-                    // backslash, so this relies on Path.Combine's handling of rooted parts.
-                    Directory.CreateDirectory(Path.Combine(savepath, app.ProductID.ToString(), GetPath(o.Name)));
+                    // backslash, which is trimmed so the folder lands under savepath\ProductID.
+                    Directory.CreateDirectory(Path.Combine(savepath, app.ProductID.ToString(), GetPath(o.Name).TrimStart(new[] { '\\' })));
                     // The child listing is asked for by its path relative to the store root, with
                     // the leading backslash trimmed. The same relative path names the local folder
                     // made just above, so the PC copy keeps the phone's tree under
@@ -496,7 +494,7 @@ namespace TorriVex
                 }
                 else
                 {
-                    string getpaht = GetPath(o.Name); 
+                    string getpaht = GetPath(o.Name).TrimStart(new[] { '\\' });
 
                     ((IRemoteIsolatedStorageFile)app.GetIsolatedStore()).ReceiveFile(getpaht, Path.Combine(savepath, app.ProductID.ToString(), getpaht), true);
 

@@ -38,10 +38,10 @@ namespace BravaToHelperToolUtils.utils
         {
             BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
             // The private field is looked up by name, so if the wrapper type has no such field,
-            // this returns null and no file is deleted.
+            // or there is no wrapper, this returns null and no file is deleted.
             FieldInfo info = typeof(RemoteIsolatedStorageFileObject).GetField("_remoteIsolatedStorageFile", flags);;
 
-            if (null != info)
+            if (null != info && null != wrapperObj)
             {
                 // Gives null when the field holds something other than a
                 // RemoteIsolatedStorageFile.

@@ -22,10 +22,10 @@ namespace TorriVex.ViewContent
         {
             vm = new XAPInfoClassViewModel();
             InitializeComponent();
-            DataContext = vm;
             // The static xap must be assigned before this control is constructed, because the
-            // manifest is loaded here from it.
+            // manifest is loaded here from it, before the fields bind to the loaded values.
             vm.LoadFileInfo(xap);
+            DataContext = vm;
         }
 
         private void btn_save_Click(object sender, RoutedEventArgs e)

@@ -1,7 +1,6 @@
 using Microsoft.SmartDevice.MultiTargeting.Connectivity;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using WAssistant.H3g8tzAmG0J7YoKSnTf.YAEa5vpDX05Hy4xaC3e;
 namespace TorriVex.ViewsModel
 {
 	public class DeviceViewModel : INotifyPropertyChanged

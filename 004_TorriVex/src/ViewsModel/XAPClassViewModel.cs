@@ -212,7 +212,7 @@ namespace TorriVex.ViewsModel
                 xapclass.XMLPath = manifestPath;
                 if (!string.IsNullOrEmpty(IconPath)) { xapclass.Icon = ReadFileAsMemoryStream(iconFile); }
 
-                xapclass.Status = "ON_WERTHER";
+                xapclass.Status = "等待安装";
             }
 
             return xapclass;
@@ -240,7 +240,7 @@ namespace TorriVex.ViewsModel
             {
                 using (ZipFile zip = new ZipFile(file))
                 {
-                    if (zip.Info.Contains("True"))
+                    if (zip.ContainsEntry("WMAppManifest.xml"))
                     {
                         return true;
                     }
