@@ -123,8 +123,8 @@ namespace TorriVex.ViewContent
             dd[0].SetAttributeValue("Publisher", txt_Publisher.Text);
             dd[0].SetAttributeValue("Version", txt_Version.Text);
             dd[0].SetAttributeValue("BitsPerPixel", rb_BitsPerPixel_16.IsChecked == true ? "16" : "32");
-            // Default maps to "1"; any other choice, including none, maps to "0".
-            dd[0].SetAttributeValue("HubType", rb_HubType_Default.IsChecked == true ? "1" : "0");
+            // Setting maps to "1", as the manifest is read; any other choice, including none, maps to "0".
+            dd[0].SetAttributeValue("HubType", rb_HubType_Setting.IsChecked == true ? "1" : "0");
             dd[0].SetAttributeValue("Genre", rb_APPType_Soft.IsChecked == true ? "apps.normal" : "apps.games");
             dd[0].SetAttributeValue("ProductID", txt_ProductID.Text);
             dd[0].SetAttributeValue("Description", txt_Description.Text);

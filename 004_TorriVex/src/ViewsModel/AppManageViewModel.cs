@@ -201,10 +201,10 @@ namespace TorriVex.ViewsModel
 			IOrderedEnumerable<WPApps> p = from e in this.WPAppsItems
 				orderby e.Guid
 				select e;
-			// The collection is replaced rather than re-sorted in place, so a binding to
-			// WPAppsItems updates only if it listens for "AppList" or "AppListR".
+			// The collection is replaced rather than re-sorted in place, so the binding to
+			// WPAppsItems is told of the new list.
 			this.WPAppsItems = new System.Collections.ObjectModel.ObservableCollection<WPApps>(p);
-			this.OnPropertyChanged("AppList");
+			this.OnPropertyChanged("WPAppsItems");
 			this.isSortDescending = false;
 		}
 
@@ -214,7 +214,7 @@ namespace TorriVex.ViewsModel
 				orderby e.Guid descending
 				select e;
 			this.WPAppsItems = new System.Collections.ObjectModel.ObservableCollection<WPApps>(p);
-			this.OnPropertyChanged("AppListR");
+			this.OnPropertyChanged("WPAppsItems");
 			this.isSortDescending = true;
 		}
 		#endregion
