@@ -3,10 +3,12 @@ using System;
 namespace Downloader
 {
     /// <summary>
-    /// Carries no data; raising it only signals a finished download task.
+    /// Tells whether the finished download task got all its files, each checked.
     /// </summary>
     public class DownloadTaskFinishedEventArgs : EventArgs
     {
+        public bool Succeed { get; set; }
+
         public DownloadTaskFinishedEventArgs()
         {
         }

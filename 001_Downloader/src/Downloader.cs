@@ -136,20 +136,19 @@ namespace Downloader
             // from each starting a task.
             lock (_syncRoot)
             {
-                // Any task outside Completed, Canceled and Waiting whose Status text also differs
-                // from the listed string blocks a new start, so at most one such task is started
-                // per call.
+                // Any task outside Completed, Canceled, Waiting and Paused blocks a new start, so at
+                // most one task is started per call.
                 if (this.ViewModel.Tasks.Any(e => e.GetStatus() != DownLoadHelper.DownloadStatus.Completed
                                                   && e.GetStatus() != DownLoadHelper.DownloadStatus.Canceled
                                                   && e.GetStatus() != DownLoadHelper.DownloadStatus.Waiting
-                                                  && e.Status != "STATUS_PLACEHOLDER"))
+                                                  && e.Status != "已暂停"))
                 {
                     return;
                 }
                 foreach (var task in this.ViewModel.Tasks)
                 {
 
-                    if (task.Status != "正在下载")
+                    if (task.Status != "等待中")
                     {
                         continue;
                     }
@@ -177,7 +176,7 @@ namespace Downloader
                 // raised off it; the closure keeps the removed task's fields available.
                 Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Action)delegate
                 {
-                    this.CoreServices.GetPluginResult("CALLBACK_SERVICE_PLACEHOLDER", new ServiceArg() { FunctionName = "SetRomID", Parameters = new[] { task.CallbackTitle, task.CallbackServiceName, task.CallbackFunctionName, task.CallbackArgs, task.FileNames,task.RomID } });
+                    this.CoreServices.GetPluginResult("FinishedTasks", new ServiceArg() { FunctionName = "AddTask", Parameters = new[] { task.CallbackTitle, task.CallbackServiceName, task.CallbackFunctionName, task.CallbackArgs, task.FileNames,task.RomID } });
                 });
             }
             else
@@ -187,7 +186,19 @@ namespace Downloader
                 this.Logger.Info("下载任务有错误,稍后继续下载:" + task.FileName + "  " + task.FileCount);
             }
             // Other plugins are notified after both success and failure.
-            this.CoreServices.SendNotification(this, "XXXXXXXXXXXXXX");
+            this.CoreServices.SendNotification(this, (e.Succeed ? "下载完成:" : "下载出错,已暂停:") + task.FileName);
+        }
+
+        private void btnDelete_Click(object sender, RoutedEventArgs e)
+        {
+            if (LstDownloadTasks.SelectedItem == null)
+            {
+                return;
+            }
+            var task = (DownloadTask)LstDownloadTasks.SelectedItem;
+            task.Stop();
+            this.ViewModel.Tasks.Remove(task);
+            this.StartNextTask();
         }
 
         private void btnStart_Click(object sender, RoutedEventArgs e)
@@ -285,10 +296,10 @@ namespace Downloader
             // dispatcher.
             Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Action)delegate
             {
-                this.CoreServices.GetPluginResult("ROMINFO_SERVICE_PLACEHOLDER", new ServiceArg() { FunctionName = "LoadRomInfo", Parameters = new[] { task.RomID } });
+                this.CoreServices.GetPluginResult("RomDetail.GetDetail", new ServiceArg() { FunctionName = "GetDetail", Parameters = new[] { task.RomID } });
             });
             var f = NavigationHelper.FindFrame(null, this);
-            f.Source = new Uri("/TaskInfoUI.xaml", UriKind.RelativeOrAbsolute);
+            f.Source = new Uri("/RomDetail;component/RomDetail.xaml", UriKind.RelativeOrAbsolute);
         }
     }
 }

@@ -102,7 +102,7 @@ namespace Downloader
             // files holds entries separated by "|70|"; empty entries are dropped, so "a|70||70|b"
             // counts as 2.
             var names = files.Split(new[] { "|70|" }, StringSplitOptions.RemoveEmptyEntries);
-            FileCount = string.Format("messagesFinish", names.Length);
+            FileCount = string.Format("共{0}个文件", names.Length);
 
             CallbackTitle = title;
             CallbackFunctionName = funcName;

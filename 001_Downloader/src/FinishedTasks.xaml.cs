@@ -101,12 +101,6 @@ namespace Downloader
         }
         private void SaveDownloadTasks()
         {
-            // An empty list returns early, so deleting the last task leaves the old file untouched
-            // and those tasks reappear on the next load.
-            if (ViewModel.Tasks.Count <= 0)
-            {
-                return;
-            }
             // Appending "" turns a null configuration value into an empty string, so the path
             // checks below never receive null.
             string saveFile = ConfigurationManager.GetPluginConfiguration<string>("FinishedTasks", "SaveFile", "", "") + "";
@@ -159,6 +153,14 @@ namespace Downloader
         private void LstDownloadTasks_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ChangeButtonEnabled();
+        }
+
+
+        private void btnDelete_Click(object sender, RoutedEventArgs e)
+        {
+            if (LstDownloadTasks.SelectedItem == null) return;
+            ViewModel.Tasks.Remove((FinishedTask)LstDownloadTasks.SelectedItem);
+            SaveDownloadTasks();
         }
 
 
@@ -226,7 +228,7 @@ namespace Downloader
         private void btnOpenDownloadDir_Click(object sender, RoutedEventArgs e)
         {
             // An empty setting starts explorer with no folder argument.
-            string dir = ConfigurationManager.GetPluginConfiguration<string>("Downloader", "Dirs", "", "");
+            string dir = ConfigurationManager.GetPluginConfiguration<string>(ConfigurationKeys.DownloadConfigurationKey, ConfigurationKeys.DownloadPathConfigurationKey, ConfigurationKeys.DownloadConfigurationPath, "");
             Process.Start("explorer.exe", dir);
         }
 

@@ -63,7 +63,7 @@ namespace Downloader.DownLoadHelper
                     if (headName.Equals("ETag", StringComparison.OrdinalIgnoreCase))
                     {
                         string headValue = response.Headers[headName];
-                        string pattern = "=\"([^\"]+)\"";
+                        string pattern = "=\"(?<myg>[^\"]+)\"";
                         Regex rgx = new Regex(pattern);
                         Match m = rgx.Match(headValue);
 

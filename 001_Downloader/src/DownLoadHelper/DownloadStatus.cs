@@ -1,0 +1,12 @@
+namespace Downloader.DownLoadHelper
+{
+    public enum DownloadStatus
+    {
+        Waiting,
+        Downloading,
+        Pausing,
+        Paused,
+        Completed,
+        Canceled
+    }
+}
