@@ -27,7 +27,7 @@ namespace BravatoHelper.Tests
 
         public DownloaderTests()
         {
-            Directory.CreateDirectory(_folder);
+            // The download folder is not made here: a task makes it.
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -226,6 +226,7 @@ namespace BravatoHelper.Tests
         {
             AddFile("/empty.bin", 0);
             AddFile("/a.bin", 2000);
+            Directory.CreateDirectory(_folder);
             File.WriteAllBytes(Path.Combine(_folder, "a.bin"), new byte[10]);
 
             Assert.Throws<ApplicationException>(() => new HttpDownloader(new Uri(_prefix + "empty.bin"), null).Check(_folder, new object()));

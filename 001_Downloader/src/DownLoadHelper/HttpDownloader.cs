@@ -47,6 +47,7 @@ namespace Downloader.DownLoadHelper
             {
                 realFileName = Path.GetFileName(Uri.UnescapeDataString(this.Url.AbsolutePath));
             }
+            Directory.CreateDirectory(folder);
             this.DownloadPath = Path.Combine(folder, realFileName);
             DownloaderHelper.CheckFileOrCreateFile(this, fileLocker);
         }
