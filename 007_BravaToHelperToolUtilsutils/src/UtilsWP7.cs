@@ -34,7 +34,7 @@ namespace BravaToHelperToolUtils.utils
 
         }
 
-        private static RemoteIsolatedStorageFile GetRemoteIsolatedStorepFile(object wrapperObj)
+        public static RemoteIsolatedStorageFile GetRemoteIsolatedStorepFile(object wrapperObj)
         {
             BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
             // The private field is looked up by name, so if the wrapper type has no such field,
