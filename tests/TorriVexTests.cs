@@ -88,11 +88,17 @@ namespace BravatoHelper.Tests
             Assert.Equal("root", File.ReadAllText(Path.Combine(save, _app.ToString(), "a.txt")));
             Assert.Equal("nested", File.ReadAllText(Path.Combine(save, _app.ToString(), "Data", "b.txt")));
 
+            // A store whose root holds only a file is saved under its own folder too.
+            var rootOnly = Guid.NewGuid();
+            Directory.CreateDirectory(Path.Combine(_phones, "Phone A", rootOnly.ToString(), "IsolatedStore"));
+            File.WriteAllText(Path.Combine(_phones, "Phone A", rootOnly.ToString(), "IsolatedStore", "c.txt"), "only");
+            handler.BackupFiles(Connect("Phone A").GetApplication(rootOnly), save, "");
+            Assert.Equal("only", File.ReadAllText(Path.Combine(save, rootOnly.ToString(), "c.txt")));
+
             // RestoreFile cuts the listed sub-folders at '\', Windows' separator; Mono lists them with
-            // '/', so only the backup's root level is restored here.
+            // '/', so only the backup's root level is restored here, onto the live store.
             Directory.Delete(Path.Combine(save, _app.ToString(), "Data"), true);
-            Directory.Delete(_store, true);
-            Directory.CreateDirectory(_store);
+            File.WriteAllText(Path.Combine(_store, "a.txt"), "changed");
             handler.RestoreFile(app, save, "");
             Assert.Equal("root", File.ReadAllText(Path.Combine(_store, "a.txt")));
         }

@@ -477,7 +477,7 @@ namespace TorriVex
                 return;
             }
 
-
+            Directory.CreateDirectory(Path.Combine(savepath, app.ProductID.ToString()));
             foreach (IRemoteFileInfo o in dirorfilelist)
             {
                 if (o.IsDirectory())
@@ -521,7 +521,8 @@ namespace TorriVex
                 //将源路径剔除，以实现相对路径地址转换
                 var removedir = dir.Remove(0, appdir.Length);
                 var resdir = removedir.TrimStart(new[] { '\\' });
-                ((IRemoteIsolatedStorageFile)app.GetIsolatedStore()).CreateDirectory(resdir);
+                if (!((IRemoteIsolatedStorageFile)app.GetIsolatedStore()).DirectoryExists(resdir))
+                    ((IRemoteIsolatedStorageFile)app.GetIsolatedStore()).CreateDirectory(resdir);
                 RestoreFile(app, savepath, resdir);
             }
             var files = Directory.GetFiles(Path.Combine(appdir, filepath));
