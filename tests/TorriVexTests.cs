@@ -90,8 +90,8 @@ namespace BravatoHelper.Tests
 
             // A store whose root holds only a file is saved under its own folder too.
             var rootOnly = Guid.NewGuid();
-            Directory.CreateDirectory(Path.Combine(_phones, "Phone A", rootOnly.ToString(), "IsolatedStore"));
-            File.WriteAllText(Path.Combine(_phones, "Phone A", rootOnly.ToString(), "IsolatedStore", "c.txt"), "only");
+            var rootOnlyStore = Directory.CreateDirectory(Path.Combine(_phones, "Phone A", rootOnly.ToString(), "IsolatedStore")).FullName;
+            File.WriteAllText(Path.Combine(rootOnlyStore, "c.txt"), "only");
             handler.BackupFiles(Connect("Phone A").GetApplication(rootOnly), save, "");
             Assert.Equal("only", File.ReadAllText(Path.Combine(save, rootOnly.ToString(), "c.txt")));
 
