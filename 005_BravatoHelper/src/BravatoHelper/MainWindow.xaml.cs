@@ -50,6 +50,7 @@ namespace BravatoHelper
             this.core = DefaultCore.Instance;
             this.timer = new DispatcherTimer();
             this.timer.Interval = TimeSpan.FromMilliseconds(5000);
+            this.timer.Tick += this.PluginNotificationTimer;
             this._notifications = new List<BBCodeBlock>();
 
             this.InitializeComponent();
@@ -229,7 +230,6 @@ namespace BravatoHelper
                 this.LoadingPanelText = e.Message;
                 this.LoadingPanelVisable = Visibility.Visible;
                 this.LoadingProgressBarVisable = Visibility.Collapsed;
-                this.timer.Tick += this.PluginNotificationTimer;
                 this.timer.Start();
             }));
         }
