@@ -11,6 +11,7 @@ using System.Diagnostics;
 using System.ComponentModel;
 
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace SDKDownloader.Pages
@@ -103,16 +104,17 @@ namespace SDKDownloader.Pages
         {
             if (e.Error != null)
             {
+                ReportError("下载错误,请重试:" + e.Error.Message);
                 return;
             }
             ReportProgress("Finished Download", "", 100);
-            Nullable<bool> dr = ModernDialog.ShowMessage("下载错误,请重试", "错误", System.Windows.MessageBoxButton.OKCancel);
+            Nullable<bool> dr = ModernDialog.ShowMessage("下载完成,是否开始安装?", "下载完成", System.Windows.MessageBoxButton.OKCancel);
             if (dr == true)
             {
                 StarIntsall();
                 return;
             }
-            txtBlock_Status.Text = "下载错误,请重试";
+            txtBlock_Status.Text = "下载完成,已取消安装";
         }
         void downloader_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
@@ -143,6 +145,11 @@ namespace SDKDownloader.Pages
             {
                 ReportProgress("正在安装.net 4.0,请稍等", "", 100);
                 String App = (String)FildDownloadedFolder + "dotnet.exe";//exepath
+                if (!IsSigned(App))
+                {
+                    ReportError("安装程序没有有效的数字签名,已取消安装");
+                    return;
+                }
                 Process installProcess = Process.Start(App);
                 timer = new Timer((o) =>
                 {
@@ -181,5 +188,54 @@ namespace SDKDownloader.Pages
             }));
         }
         Timer timer;
+
+        #region 数字签名校验
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, WinTrustData pWVTData);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        class WinTrustFileInfo
+        {
+            public int cbStruct = Marshal.SizeOf(typeof(WinTrustFileInfo));
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        class WinTrustData
+        {
+            public int cbStruct = Marshal.SizeOf(typeof(WinTrustData));
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public int dwUIChoice = 2;      // WTD_UI_NONE
+            public int fdwRevocationChecks; // WTD_REVOKE_NONE
+            public int dwUnionChoice = 1;   // WTD_CHOICE_FILE
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public int dwProvFlags;
+            public int dwUIContext;
+        }
+
+        /// <summary>
+        /// 下载的安装程序带有完好且受信任的Authenticode签名时返回true(WINTRUST_ACTION_GENERIC_VERIFY_V2)
+        /// </summary>
+        static bool IsSigned(string path)
+        {
+            var data = new WinTrustData { pFile = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(WinTrustFileInfo))) };
+            try
+            {
+                Marshal.StructureToPtr(new WinTrustFileInfo { pcwszFilePath = path }, data.pFile, false);
+                return WinVerifyTrust(IntPtr.Zero, new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"), data) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(data.pFile, typeof(WinTrustFileInfo));
+                Marshal.FreeCoTaskMem(data.pFile);
+            }
+        }
+        #endregion
     }
 }
