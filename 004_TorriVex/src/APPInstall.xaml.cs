@@ -151,9 +151,8 @@ namespace TorriVex
             for (int i = 0; i < length; i++)
             {
                 string az = ((string[])o.Data.GetData(System.Windows.DataFormats.FileDrop)).GetValue(i).ToString();
-                // The extension test is an exact, case-sensitive match on ".xap". A file named
-                // "A.XAP" is skipped here, although the browse dialog accepts it.
-                if (System.IO.Path.GetExtension(az) == ".xap")
+                // The extension test ignores case, as the browse dialog does, so "A.XAP" is taken.
+                if (string.Equals(System.IO.Path.GetExtension(az), ".xap", StringComparison.OrdinalIgnoreCase))
                 {
                     if (vm.IsXAP(az))
                     {
@@ -190,7 +189,7 @@ namespace TorriVex
             }
 
             // curretXAP starts as an empty XAPClass, so it is null only when the selected row was
-            // not an XAPClass.
+            // not an XAPClass, or after its entry was removed or the list cleared.
             if (curretXAP == null)
                 return;
 
@@ -268,6 +267,7 @@ namespace TorriVex
             System.IO.Directory.Delete(string.Format(@"{0}\{1}", curretXAP.CacheFolder, System.IO.Path.GetFileNameWithoutExtension(curretXAP.FileName)), true);
 
             grid_showmessage.DataContext = null;
+            curretXAP = null;
         }
 
         private void btn_Info_Click(object e, System.Windows.RoutedEventArgs o)
@@ -424,6 +424,7 @@ namespace TorriVex
             }
 
             this.grid_showmessage.DataContext = null;
+            curretXAP = null;
             // The list is emptied after the folders are deleted, because the loop above walks
             // those same items.
             vm.XAPItems.Clear();
@@ -475,12 +476,12 @@ namespace TorriVex
             {
                 ConnectWindow connectWindow = new ConnectWindow(null);
                 connectWindow.ShowDialog();
-                // After a second failed attempt, one more dialog is shown, and the decision then
-                // rests on whether a device object exists rather than on Isconntion.
+                // After a second failed attempt, one more dialog is shown, and the uninstall goes
+                // ahead only if the device is then connected.
                 if (handler.Isconntion() == false)
                 {
                     new ConnectWindow(null).ShowDialog();
-                    if (UnityHandler.device == null)
+                    if (!handler.Isconntion())
                     {
                         txt_status.Text = "设备没有连接或者其他问题请重试!";
                         return;

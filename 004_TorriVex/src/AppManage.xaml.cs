@@ -385,8 +385,10 @@ BuildNumber = 0)]
       this.dg_filelist.Visibility = Visibility.Visible;
       this.IsEnabled = false;
       this.mbtn_back.Visibility = Visibility.Visible;
+      this.mbtn_back.IsEnabled = false;
       this.pb_loadshow.Visibility = Visibility.Visible;
       // Opening an app always starts at its storage root, so the path passed is empty.
+      this.txt_path.Text = "";
       this.txt_status.Text = "我的文档";
       this.appview.LoadingApp = (this.list_app.SelectedItem as WPApps).WPapp;
       if (!this.appview.loaddatabg.IsBusy)
@@ -432,6 +434,8 @@ BuildNumber = 0)]
       {
         // The app's ProductID is the key the handler uses to uninstall it in the background.
         var guid = ((e as Button).Tag as IRemoteApplication).ProductID;
+        // The clicked row becomes the selected one, which the completion handler removes.
+        this.list_app.SelectedItem = (e as Button).DataContext;
 
         this.unityHandler.BgWorker = new BackgroundWorker();
         this.unityHandler.BgWorker.DoWork += new DoWorkEventHandler(this.unityHandler.UnIntsallAppFromGuid);
@@ -449,14 +453,17 @@ BuildNumber = 0)]
 
     private void UninstallApp_RunWorkerCompleted(object e, RunWorkerCompletedEventArgs o)
     {
-      // After uninstall, the selected row is removed from the list; the selection must not change
-      // while the worker runs.
-      this.appview.RemoApp(this.list_app.SelectedItem as WPApps);
+      // After a successful uninstall, the selected row is removed from the list; the control is
+      // disabled while the worker runs, so the selection cannot change.
+      if (o.Error == null && (string)o.Result == "True")
+      {
+        this.appview.RemoApp(this.list_app.SelectedItem as WPApps);
+      }
       this.IsEnabled = true;
       this.pb_loadshow.Visibility = Visibility.Collapsed;
 
-      // The worker's result is shown as text, so the uninstall work is expected to set a Result.
-      FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage((o.Result).ToString(), "", System.Windows.MessageBoxButton.OK);
+      // The worker's result, or its error, is shown as text.
+      FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(o.Error != null ? o.Error.Message : (o.Result).ToString(), "", System.Windows.MessageBoxButton.OK);
     }
 
     private void dg_filelist_SelectionChanged(object e, SelectionChangedEventArgs o)
@@ -639,11 +646,15 @@ BuildNumber = 0)]
     /// <param name="o"></param>
     private void FileTransfer_RunWorkerCompleted(object e, RunWorkerCompletedEventArgs o)
     {
-      // The listing is reloaded so that moved, downloaded or uploaded files show up in the current
-      // folder.
-      this.loadWpFile();
+      if (o.Error != null)
+      {
+        FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(o.Error.Message, @"文件传输失败", System.Windows.MessageBoxButton.OK);
+      }
       this.IsEnabled = true;
       this.pb_loadshow.Visibility = Visibility.Collapsed;
+      // The listing is reloaded so that moved, downloaded or uploaded files show up in the current
+      // folder; the reload disables the control again until it is done.
+      this.loadWpFile();
       this.unityHandler.BgWorker.RunWorkerCompleted -= this.FileTransfer_RunWorkerCompleted;
       this.unityHandler.BgWorker.Dispose();
     }
@@ -853,11 +864,19 @@ BuildNumber = 0)]
 
     private void Backup_RunWorkerCompleted(object e, RunWorkerCompletedEventArgs o)
     {
-      FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(@"完成!", @"提示", System.Windows.MessageBoxButton.OK);
+      // A failed backup is reported and leaves the restore buttons as they were.
+      if (o.Error != null)
+      {
+        FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(o.Error.Message, @"备份失败", System.Windows.MessageBoxButton.OK);
+      }
+      else
+      {
+        FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(@"完成!", @"提示", System.Windows.MessageBoxButton.OK);
 
-      this.mbtn_restore.IsEnabled = true;
-      this.mbtn_checkBackup.IsEnabled = true;
-      this.mbtn_Deleted.IsEnabled = true;
+        this.mbtn_restore.IsEnabled = true;
+        this.mbtn_checkBackup.IsEnabled = true;
+        this.mbtn_Deleted.IsEnabled = true;
+      }
 
       this.IsEnabled = true;
       this.pb_loadshow.Visibility = Visibility.Collapsed;
@@ -904,7 +923,7 @@ BuildNumber = 0)]
 
     private void Restore_RunWorkerCompleted(object e, RunWorkerCompletedEventArgs o)
     {
-      FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(@"恢复完成!", @"恢复提示", System.Windows.MessageBoxButton.OK);
+      FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(o.Error != null ? o.Error.Message : @"恢复完成!", o.Error != null ? @"恢复失败" : @"恢复提示", System.Windows.MessageBoxButton.OK);
 
       this.IsEnabled = true;
       this.pb_loadshow.Visibility = Visibility.Collapsed;

@@ -136,9 +136,8 @@ namespace TorriVex
 
             string sfile = Path.GetExtension(filename);
 
-            // This compares the whole file name, not its extension, so only a file named exactly
-            // ".con" gets the text icon.
-            if (filename == ".con")
+            // Files with the ".con" extension get the text icon.
+            if (sfile == ".con")
                 return new BitmapImage(new Uri("/Icons/office-file-document-text-icon.png", UriKind.Relative));
 
             switch (sfile)
@@ -410,10 +409,12 @@ namespace TorriVex
         #endregion
         public void RunBackup(List<WPApps> list, string savepath, string filepath)
         {
-            // Each call adds another handler, and none of them is removed. A second backup or
-            // restore on the same BgWorker runs every earlier delegate as well.
-            BgWorker.DoWork += delegate
+            // The handler detaches itself when it starts, so a second backup or restore on the
+            // same BgWorker runs only its own job, even after this one threw.
+            DoWorkEventHandler backup = null;
+            backup = delegate(object sender, DoWorkEventArgs e)
                                {
+                                   ((BackgroundWorker)sender).DoWork -= backup;
                                    foreach (WPApps wpApps in list)
                                    {
                                        // StatusMessage is raised without a null check, so a
@@ -432,6 +433,7 @@ namespace TorriVex
                                        StatusMessage(this, "");
                                    }
                                };
+            BgWorker.DoWork += backup;
             BgWorker.RunWorkerAsync(list);
             // These fields are set after RunWorkerAsync has started, so the worker cannot count on
             // seeing them. The delegate uses the captured parameters instead.
@@ -443,8 +445,11 @@ namespace TorriVex
         {
             sbackSavaPath = savepath;
             sBackFilePath = filepath;
-            BgWorker.DoWork += delegate
+            // Like the backup's, the restore handler detaches itself when it starts.
+            DoWorkEventHandler restore = null;
+            restore = delegate(object sender, DoWorkEventArgs e)
                                {
+                                   ((BackgroundWorker)sender).DoWork -= restore;
                                    foreach (WPApps wpApps in list)
                                    {
                                        //获得进度
@@ -461,6 +466,7 @@ namespace TorriVex
 
 
                                };
+            BgWorker.DoWork += restore;
             BgWorker.RunWorkerAsync(list);
         }
 

@@ -91,8 +91,7 @@ namespace TorriVex.ViewContent
             }
             else
             {
-                var node=new XElement("Capability");
-                node.Name = "Capabilities";
+                var node=new XElement("ScreenResolution");
                 node.SetAttributeValue("Name",nodevalue);
                 ll.Add(node);
             }
@@ -133,9 +132,11 @@ namespace TorriVex.ViewContent
             {
                 dd[0].SetAttributeValue("PublisherID", txt_PublisherID.Text);
 
-                // Only the first element named Resolution is used, and its child Resolution
-                // elements are collected. This throws if no such element exists.
-                var nn = doc.Descendants("Resolution").ToList()[0].Elements("Resolution").ToList();
+                // Only the first ScreenResolutions element is used, and its ScreenResolution
+                // elements, the ones the manifest is read from, are collected. This throws if no
+                // such element exists.
+                var resolutions = doc.Descendants("ScreenResolutions").ToList()[0];
+                var nn = resolutions.Elements("ScreenResolution").ToList();
 
                 // mm is the same list instance as nn, so every edit below also changes nn.
                 var mm =  nn;
@@ -167,10 +168,10 @@ namespace TorriVex.ViewContent
                 }
 
 
-                // All children of the first Capabilities element are dropped, then the edited list
-                // is added in their place.
-                doc.Descendants("Capabilities").ToList()[0].RemoveNodes();
-                doc.Descendants("Capabilities").ToList()[0].Add(mm.Cast<XElement>());
+                // All resolutions are dropped, then the edited list is added in their place, so
+                // unchecked ones leave the document and checked ones are added.
+                resolutions.RemoveNodes();
+                resolutions.Add(mm.Cast<XElement>());
             }
             doc.Save(Path.Combine(xap.CacheFolder, Path.GetFileNameWithoutExtension(xap.FileName), "WMAppManifest.xml"));
 

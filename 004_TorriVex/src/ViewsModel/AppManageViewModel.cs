@@ -59,8 +59,9 @@ namespace TorriVex.ViewsModel
 		public void runload(string value, string mode)
 		{
 			if (mode == "AppList") {
-				// A handler is added for each call and removed only after it runs, so calling
-				// runload again while the worker is busy makes RunWorkerAsync throw.
+				// A handler is added for each call and removes itself when it starts, so a load that
+				// throws leaves no handler behind. Calling runload again while the worker is busy
+				// makes RunWorkerAsync throw.
 				this.loaddatabg.DoWork += new DoWorkEventHandler(this.OnLoadDataDoWork);
 			} else if(mode =="FileList"){
 				this.loaddatabg.DoWork += new DoWorkEventHandler(this.OnLoadFilesDoWork);
@@ -70,14 +71,14 @@ namespace TorriVex.ViewsModel
 
 		private void OnLoadDataDoWork(object sender, DoWorkEventArgs e)
 		{
-			this.LoadData(e.Argument.ToString());
 			this.loaddatabg.DoWork -= new DoWorkEventHandler(this.OnLoadDataDoWork);
+			this.LoadData(e.Argument.ToString());
 		}
 
 		private void OnLoadFilesDoWork(object sender, DoWorkEventArgs e)
 		{
-			this.LoadFiles(e.Argument.ToString());
 			this.loaddatabg.DoWork -= new DoWorkEventHandler(this.OnLoadFilesDoWork);
+			this.LoadFiles(e.Argument.ToString());
 		}
 
 		public void RemoApp(WPApps app)
@@ -92,9 +93,8 @@ namespace TorriVex.ViewsModel
 			// appended straight onto it, such as "{base}_List.xml" followed by the app id and
 			// ".png".
 			filepath = this.ConfigurationManager.GetPluginConfiguration<string>("App.Library", "Absolute.FilePath", "App.List", string.Format(@"{0}_List.xml", AppDomain.CurrentDomain.BaseDirectory));
-			// The clear is queued asynchronously, but the Invoke calls below are synchronous and
-			// queue behind it, so the list is emptied before any app is added.
-			Application.Current.Dispatcher.BeginInvoke(new Action(this.ClearApps));
+			// The clear runs synchronously, so the list is emptied before any app is added.
+			Application.Current.Dispatcher.Invoke(new Action(this.ClearApps));
 			var apps = ((IDevice)UnityHandler.device).GetInstalledApplications();
 			foreach (IRemoteApplication app in apps)
 			{
@@ -117,7 +117,7 @@ namespace TorriVex.ViewsModel
 			IRemoteIsolatedStorageFile store = app.GetIsolatedStore();
 			// Name, version and icon are read only when this check passes. Otherwise the app is
 			// still listed, but those fields stay empty.
-			if (store.DirectoryExists("/" + app.ProductID + "/Manifest.xml"))
+			if (store.FileExists("Product/" + app.ProductID + "/Manifest.xml"))
 			{
 				if (store.FileExists("/Shared/ShellContent/" + app.ProductID + ".png"))
 				{
@@ -130,11 +130,9 @@ namespace TorriVex.ViewsModel
 						var icon = new BitmapImage();
 						icon.BeginInit();
 						icon.StreamSource = new MemoryStream(array);
-						icon.EndInit();
-						// Setting CacheOption after EndInit has no effect on this image. The icon
-						// works because its bytes are already in a MemoryStream, so the cached
-						// file is not kept open.
+						// CacheOption takes effect only when set before EndInit.
 						icon.CacheOption = BitmapCacheOption.OnLoad;
+						icon.EndInit();
 						wpapp.Icon = icon;
 					}
 				}
@@ -145,11 +143,9 @@ namespace TorriVex.ViewsModel
 					{
 						XDocument doc = XDocument.Load(filepath + app.ProductID + ".xml");
 						List<XElement> element = doc.Descendants((XName)"DefaultImageURI").ToList();
-						// This throws when the manifest has no DefaultImageURI element. On the
-						// UI-thread Invoke, the exception reaches the worker and ends the whole
-						// load.
-						wpapp.Name = element[0].Attribute("Name") != null ? element[0].Attribute("Name").Value : "";
-						wpapp.Version = element[0].Attribute("Version") != null ? element[0].Attribute("Version").Value : "";
+						// A manifest without a DefaultImageURI element leaves name and version empty.
+						wpapp.Name = element.Count != 0 && element[0].Attribute("Name") != null ? element[0].Attribute("Name").Value : "";
+						wpapp.Version = element.Count != 0 && element[0].Attribute("Version") != null ? element[0].Attribute("Version").Value : "";
 					}
 				}
 			}

@@ -54,7 +54,8 @@ namespace TorriVex.ViewsModel
             string model = lSwTqmoOaBbSfFVum2.nt9YDiImcp(9886);
             string oem = lSwTqmoOaBbSfFVum2.nt9YDiImcp(9914);
 
-            var enumerator = this._searchProcessor.Get().GetEnumerator();
+            var results = this._searchProcessor.Get();
+            var enumerator = results.GetEnumerator();
             try
             {
                 // Every remaining match overwrites the previous one, so the last qualifying entry
@@ -83,12 +84,13 @@ namespace TorriVex.ViewsModel
             }
             finally
             {
-                // Disposing the enumerator in finally releases the management query resources even
-                // when reading a property throws.
+                // Disposing the enumerator and the result collection in finally releases the
+                // management query resources even when reading a property throws.
                 if (enumerator != null)
                 {
                     enumerator.Dispose();
                 }
+                results.Dispose();
             }
 
             deviceInfo.DeviceName = deviceName;

@@ -89,10 +89,15 @@ namespace TorriVex.ViewsModel
             string[] parts = libraryName.Split(new char[] { ',' });
             string idText = parts[parts.Length - 1].Replace("-", "");
             uint resourceId = 100;
-            uint.TryParse(idText, out resourceId);
+            if (!uint.TryParse(idText, out resourceId)) { resourceId = 100; }
             libraryName = libraryName.Replace(parts[parts.Length - 1], "");
             libraryName = libraryName.Remove(libraryName.Length - 1);
             libraryPath = string.Format("{0}\\{1}\\{2}", ExtractFilePath, Path.GetFileNameWithoutExtension(file), libraryName);
+            // 资源库路径不能带出该包的解压目录
+            if (!IsInFolder(string.Format("{0}\\{1}", ExtractFilePath, Path.GetFileNameWithoutExtension(file)), libraryPath))
+            {
+                return resourceString;
+            }
 
             if (File.Exists(libraryPath))
             {
@@ -193,6 +198,12 @@ namespace TorriVex.ViewsModel
 
                 string IconPath = (string)doc.Descendants("IconPath").First().Value;
                 string iconFile = string.Format("{0}\\{1}\\{2}", xapclass.CacheFolder, appName, IconPath);
+                // 图标路径带出该包的缓存目录时不删除、不解压、不读取
+                if (!IsInFolder(string.Format("{0}\\{1}", xapclass.CacheFolder, appName), iconFile))
+                {
+                    IconPath = "";
+                    iconFile = "";
+                }
                 if (File.Exists(iconFile))
                 {
                     File.Delete(iconFile);
@@ -275,10 +286,10 @@ namespace TorriVex.ViewsModel
 
             image.StreamSource = new MemoryStream(buffer);
 
+            image.CacheOption = BitmapCacheOption.OnLoad;
+
             image.EndInit();
 
-
-            image.CacheOption = BitmapCacheOption.OnLoad;
 
             return image;
         }
@@ -301,6 +312,13 @@ namespace TorriVex.ViewsModel
                 return string.Format("{0}Cache\\Apps", AppDomain.CurrentDomain.BaseDirectory);
             }
             return string.Format("{0}", AppDomain.CurrentDomain.BaseDirectory);
+        }
+        /// <summary>
+        /// path 在 folder 之内时返回true
+        /// </summary>
+        static bool IsInFolder(string folder, string path)
+        {
+            return Path.GetFullPath(path).StartsWith(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
         }
         bool IsContains(string filename)
         {

@@ -99,8 +99,8 @@ namespace TorriVex.ViewsModel
             XAPInfoItems.APPType_Game = !isSoft;
 
           // The package counts as WP8 only when the root's RuntimeType, in the 2012 deployment
-          // namespace, is exactly "Silverlight".
-          if ((Document.Root.Attribute("{http://schemas.microsoft.com/windowsphone/2012/deployment}RuntimeType").Value == "Silverlight") == true)
+          // namespace, is exactly "Silverlight"; a root without it is not WP8.
+          if (((string)Document.Root.Attribute("{http://schemas.microsoft.com/windowsphone/2012/deployment}RuntimeType") == "Silverlight") == true)
             {
                 XAPInfoItems.ISWP8 = true;
             }
