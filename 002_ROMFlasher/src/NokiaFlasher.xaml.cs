@@ -80,6 +80,7 @@ namespace ROMFlasher
             File.SetAttributes(path, FileAttributes.Hidden);
             Fdc.Initialize();
             btn_Flash.IsEnabled = true;
+            Fdc.StatusMessage -= OnStatusMessage;
             Fdc.StatusMessage += OnStatusMessage;
             // Clearing before subscribing keeps repeated FlashReady calls from stacking several
             // progress handlers.
@@ -116,14 +117,15 @@ namespace ROMFlasher
             string message = "你确定要刷入此Rom吗?" ;
             var result = ModernDialog.ShowMessage(message, "提示", MessageBoxButton.OKCancel);
             if (!result.Value) return;
+            // Cleared for every new flash, so that an earlier flash's end is not reported again and
+            // completing this reboot starts the flash.
+            _noticed = false;
+            _completed = false;
             if (cb_skipreboot.IsChecked.Value)
             {
                 StartFlash();
                 return;
             }
-            // Cleared so that completing this reboot starts the flash instead of reporting a
-            // finished flash.
-            _noticed = false;
             Logger.Info(string.Format("[NOKIA] reboot to flash mode at {0}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
             // 2600 is passed as Fdc.WaitTime for the reboot; after a flash the reboot uses 0.
             RebootToFlashMode(2600);
@@ -132,6 +134,7 @@ namespace ROMFlasher
         private void StartFlash()
         {
             time = DateTime.Now;
+            _error = null;
             pb_Process.Maximum = 100;
             btn_Flash.IsEnabled = false;
             btn_Flash.Content = "刷机中....";
@@ -152,8 +155,12 @@ namespace ROMFlasher
             Fdc.WaitTime = waitTime;
             time = DateTime.Now;
             border_show.Visibility = Visibility.Visible;
-            txt_messageshow.Text = "刷机成功";
-            btn_Flash.Content = "刷入完成";
+            // Success is shown only for the reboot after a finished flash (_noticed).
+            txt_messageshow.Text = _noticed ? "刷机成功" : "正在重启手机....";
+            if (_noticed)
+            {
+                btn_Flash.Content = "刷入完成";
+            }
             // Mode 0 attaches OnRebootCompleted before the reboot begins.
             InitializeBgWorker(0);
             var s = "--linearbootmode 2";
@@ -164,7 +171,10 @@ namespace ROMFlasher
                 s = s + " " + Fdc.OptionsString;
             }
             btn_Flash.IsEnabled = false;
-            OnStatusMessage(this, "刷机成功");
+            if (_noticed)
+            {
+                OnStatusMessage(this, "刷机成功");
+            }
             Fdc.ReBoot(Fdc.ComPort, s);
         }
 
@@ -237,9 +247,9 @@ namespace ROMFlasher
             if (Fdc.FlashResult == 0)
             {
                 img_show.Source = new BitmapImage(new Uri(@"Images\usbdisconnected.png", UriKind.RelativeOrAbsolute));
-                // _error holds the flash time parsed from a PM_STEP_FLASH_DONE message; if it was
-                // never set it is null, which also differs from "" and takes this branch.
-                if (_error != "")
+                // _error holds the flash time parsed from this flash's PM_STEP_FLASH_DONE message;
+                // without one it is null and the time is computed below.
+                if (!string.IsNullOrEmpty(_error))
                 {
                     ModernDialog.ShowMessage(string.Format(".刷机完成 ,共计用时 {0}", _error), "成功",
                                              MessageBoxButton.OK);
@@ -288,7 +298,7 @@ namespace ROMFlasher
             else
             {
                 btn_Flash.Content = string.Format("刷机失败{0}", _retry);
-                ModernDialog.ShowMessage(string.Format("刷机失败,请尝试重试3次", _retry),
+                ModernDialog.ShowMessage(string.Format("刷机失败,请尝试重试{0}次", _retry),
                     "刷机失败",
                     MessageBoxButton.OK);
                 // StartFlash runs before the decrement, so with _retry starting at 3 the counter
