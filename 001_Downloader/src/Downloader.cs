@@ -60,6 +60,7 @@ namespace Downloader
 
         public void End()
         {
+            ConfigurationManager.ConfigurationChanged -= new ConfigurationChangedHandler(ConfigurationManager_ConfigurationChanged);
             // Every task is stopped when the host ends the plugin, whatever its status.
             foreach (var task in this.ViewModel.Tasks)
             {

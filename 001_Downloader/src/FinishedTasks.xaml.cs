@@ -52,6 +52,7 @@ namespace Downloader
 
         public void End()
         {
+            ConfigurationManager.ConfigurationChanged -= new ConfigurationChangedHandler(ConfigurationManager_ConfigurationChanged);
             SaveDownloadTasks(); 
         }
         #endregion
@@ -134,18 +135,24 @@ namespace Downloader
             FileStream fs1 = new System.IO.FileStream(saveFile, System.IO.FileMode.Open, System.IO.FileAccess.Read); //读取文件
             StreamReader sr = new StreamReader(fs1);
             sr.BaseStream.Seek(0, SeekOrigin.Begin);
-            string line = sr.ReadLine();
-            while (line != null)
+            try
             {
-                // A line that fails to decrypt or parse throws here and leaves the streams open,
-                // and tasks read before it stay in the list.
-                FinishedTask newTask = new FinishedTask(CoreServices.Encrypter.Decrypt(line));
-                ViewModel.Tasks.Add(newTask);//加到播放列表
-                line = sr.ReadLine();
+                string line = sr.ReadLine();
+                while (line != null)
+                {
+                    // A line that fails to decrypt or parse throws here, and tasks read before it
+                    // stay in the list; the streams are still closed below.
+                    FinishedTask newTask = new FinishedTask(CoreServices.Encrypter.Decrypt(line));
+                    ViewModel.Tasks.Add(newTask);//加到播放列表
+                    line = sr.ReadLine();
+                }
             }
-            //关闭此文件
-            sr.Close();
-            fs1.Close();
+            finally
+            {
+                //关闭此文件
+                sr.Close();
+                fs1.Close();
+            }
         }
         #endregion
 

@@ -63,8 +63,8 @@ namespace Downloader
 
         public void Start()
         {
-            // Subscribe before the first read so a change made during startup is not missed. End
-            // never unsubscribes.
+            // Subscribe before the first read so a change made during startup is not missed; End
+            // unsubscribes.
             ConfigurationManager.ConfigurationChanged += ConfigurationManager_ConfigurationChanged;
             // An empty string is shown when no download folder has been saved yet.
             this.txtDownloadPath.Text = ConfigurationManager.GetPluginConfiguration( "RomDownloadConfig", "Download", "DownloadPath", "" );
@@ -72,6 +72,7 @@ namespace Downloader
 
         public void End()
         {
+            ConfigurationManager.ConfigurationChanged -= ConfigurationManager_ConfigurationChanged;
         }
 
         private void btnSelectFolder_Click( object sender, RoutedEventArgs e )
