@@ -109,6 +109,19 @@ namespace PelroRia
             progressBarValue = 0;
             FilePath = null;
             this.list_file.IsEnabled = true;
+            // Detaching here, even when the work threw, lets the one shared worker be reused.
+            // Selecting a file attaches TestHashCore instead, and only one DoWork handler may be
+            // attached when RunWorkerAsync starts.
+            BackgroundWorker.DoWork -= new DoWorkEventHandler(BackgroundWorker_DoWork);
+            BackgroundWorker.DoWork -= new DoWorkEventHandler(TestHashCore);
+            if (e.Error != null)
+            {
+                btn_out.Content = "导出";
+                btn_out.IsEnabled = true;
+                btn_null.IsEnabled = true;
+                btn_borwser.IsEnabled = true;
+                FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(e.Error.Message, "错误", MessageBoxButton.OK);
+            }
         }
         /// <summary>
         /// Runs on the worker thread, so list items are read through Dispatcher.Invoke. The report
@@ -131,7 +144,7 @@ namespace PelroRia
                 CRC32 crc32 = new CRC32();
                 uint crc = 0;
                 f = new FileStream(p, FileMode.Open, FileAccess.Read, FileShare.Read, 8192);
-                crc = crc32.GetCrc32(f);
+                try { crc = crc32.GetCrc32(f); } catch { f.Close(); throw; }
                 sb.Append(string.Format("文件大小：{0}" + Environment.NewLine, f.Length));
                 sb.Append(string.Format("文件CRC32值：{0}" + Environment.NewLine, crc));
                 f.Close();
@@ -153,10 +166,6 @@ namespace PelroRia
             // BeginInvoke queues ShowNull on the UI thread. It clears the list after export, so
             // the report holds every file that was listed when the export started.
             Dispatcher.BeginInvoke(new Action(ShowNull), new object[0]);
-            // Detaching here lets the one shared worker be reused. Selecting a file attaches
-            // TestHashCore instead, and only one DoWork handler may be attached when
-            // RunWorkerAsync starts.
-            BackgroundWorker.DoWork -= new DoWorkEventHandler(BackgroundWorker_DoWork);
         }
 
         private void btn_out_Click(object sender, RoutedEventArgs e)
@@ -166,6 +175,7 @@ namespace PelroRia
             openFileDialog.Filter = "TXT Files (.txt)|*.txt";
             openFileDialog.DefaultExt = ".txt";
             openFileDialog.AddExtension = true;
+            openFileDialog.CheckFileExists = false;
             if (openFileDialog.ShowDialog().Value)
             {
                 // The loop sets the bar to the zero-based index i, so the maximum is Count - 1.
@@ -213,7 +223,7 @@ namespace PelroRia
             uint crcValue = 0;
             //获得文件路径输入流  
             FileStream fs = new FileStream(FilePath, FileMode.Open, FileAccess.Read, FileShare.Read, 8192);
-            crcValue = crc32.GetCrc32(fs);
+            try { crcValue = crc32.GetCrc32(fs); } catch { fs.Close(); throw; }
             string FileSize = string.Format("文件大小：{0}" + Environment.NewLine, fs.Length);
             Dispatcher.Invoke(new Action(() => pb_show.Value = progressBarValue++), new object[0]);
             string crc = string.Format("文件CRC32值：{0}" + Environment.NewLine, crcValue);
@@ -239,7 +249,6 @@ namespace PelroRia
                 btn_null.IsEnabled = true;
                 btn_borwser.IsEnabled = true;
             }), DispatcherPriority.Send, new object[0]);
-            BackgroundWorker.DoWork -= new DoWorkEventHandler(TestHashCore);
         }
 
         /// <summary>
@@ -264,9 +273,9 @@ namespace PelroRia
             btn_null.IsEnabled = false;
             btn_borwser.IsEnabled = false;
             FilePath = list_file.SelectedItem.ToString();
-            // Attaching happens before RunWorkerAsync, and TestHashCore detaches itself at its
-            // end. If the worker is still busy, RunWorkerAsync throws, but the controls disabled
-            // above normally prevent a new selection before then.
+            // Attaching happens before RunWorkerAsync, and the completion handler detaches it once
+            // the work ends. If the worker is still busy, RunWorkerAsync throws, but the controls
+            // disabled above normally prevent a new selection before then.
             BackgroundWorker.DoWork += new DoWorkEventHandler(TestHashCore);
             BackgroundWorker.RunWorkerAsync();
         }
@@ -294,9 +303,9 @@ namespace PelroRia
         #endregion
         private void pb_show_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            // This divides by Maximum. With a single file, Maximum is 0, so the division gives NaN
-            // or infinity before the cast to int.
-            txt_pshow.Text = string.Format("{0}%", (int)(e.NewValue / pb_show.Maximum * 100));
+            // This divides by Maximum. With a single file, Maximum is 0, and 0% is shown instead of
+            // the NaN that the division would give.
+            txt_pshow.Text = string.Format("{0}%", pb_show.Maximum > 0 ? (int)(e.NewValue / pb_show.Maximum * 100) : 0);
         }
     }
 }

@@ -51,6 +51,7 @@ namespace PelroRia.ViewModel
             var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("PelroRia.Loca.xml");
 
             var xm = XDocument.Load(stream);
+            stream.Dispose();
 
             // Each Loca element is read by position: child 1 is the English name, 2 the Chinese
             // name, 3 the continent; fewer than four children throws.
