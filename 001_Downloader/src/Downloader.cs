@@ -276,10 +276,10 @@ namespace Downloader
             {
                 this.CoreServices.GetPluginResult(task.CallbackServiceName, new ServiceArg() { FunctionName = task.CallbackFunctionName, Parameters = new[] { task.CallbackArgs, task.FileNames } });
             });
-            var f = NavigationHelper.FindFrame(null, this);
+            var frame = NavigationHelper.FindFrame(null, this);
             // The callback service name doubles as the navigation target, so it must be a valid
             // page URI.
-            f.Source = new Uri(task.CallbackServiceName, UriKind.RelativeOrAbsolute);
+            frame.Source = new Uri(task.CallbackServiceName, UriKind.RelativeOrAbsolute);
         }
 
         private  void btnShowInfo_Click(object sender, RoutedEventArgs e)
@@ -299,8 +299,8 @@ namespace Downloader
             {
                 this.CoreServices.GetPluginResult("RomDetail.GetDetail", new ServiceArg() { FunctionName = "GetDetail", Parameters = new[] { task.RomID } });
             });
-            var f = NavigationHelper.FindFrame(null, this);
-            f.Source = new Uri("/RomDetail;component/RomDetail.xaml", UriKind.RelativeOrAbsolute);
+            var frame = NavigationHelper.FindFrame(null, this);
+            frame.Source = new Uri("/RomDetail;component/RomDetail.xaml", UriKind.RelativeOrAbsolute);
         }
     }
 }

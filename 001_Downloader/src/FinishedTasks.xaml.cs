@@ -132,8 +132,8 @@ namespace Downloader
             {
                 return;
             }
-            FileStream fs1 = new System.IO.FileStream(saveFile, System.IO.FileMode.Open, System.IO.FileAccess.Read); //读取文件
-            StreamReader sr = new StreamReader(fs1);
+            FileStream fs = new System.IO.FileStream(saveFile, System.IO.FileMode.Open, System.IO.FileAccess.Read); //读取文件
+            StreamReader sr = new StreamReader(fs);
             sr.BaseStream.Seek(0, SeekOrigin.Begin);
             try
             {
@@ -151,7 +151,7 @@ namespace Downloader
             {
                 //关闭此文件
                 sr.Close();
-                fs1.Close();
+                fs.Close();
             }
         }
         #endregion

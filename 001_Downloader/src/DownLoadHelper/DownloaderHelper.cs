@@ -148,7 +148,7 @@ namespace Downloader.DownLoadHelper
                 {
                     using (FileStream fs = File.Create(downloader.DownloadPath))
                     {
-                        byte[] openPort = new byte[4096];
+                        byte[] zeros = new byte[4096];
                         int length;
                         // Zero-fills the file to TotalSize in 4096-byte blocks so later range
                         // writes land inside it; e.g. 10000 bytes are written as 4096, 4096 and
@@ -166,7 +166,7 @@ namespace Downloader.DownLoadHelper
                                 length = (int)(downloader.TotalSize - i);
                             }
 
-                            fs.Write(openPort, 0, length);
+                            fs.Write(zeros, 0, length);
                         }
                     }
                 }
