@@ -195,7 +195,7 @@ namespace Downloader
                     });
 
                 });
-            frm = (ModernFrame)NavigationHelper.FindFrame(null, this);
+            frm = NavigationHelper.FindFrame(null, this);
             // The callback service name is also used as the navigation URI, so it must be a valid
             // relative or absolute page URI as well as a service name.
             frm.Source = new Uri(task.CallbackServiceName, UriKind.RelativeOrAbsolute);
@@ -225,8 +225,8 @@ namespace Downloader
                     });
 
                 });
-            // The cast assumes this control is hosted inside a ModernFrame; otherwise it throws.
-            frm = (ModernFrame)NavigationHelper.FindFrame(null, this);
+            // This assumes the control is hosted inside a ModernFrame; otherwise frm is null and this throws.
+            frm = NavigationHelper.FindFrame(null, this);
             frm.Source = new Uri("/RomDetail;component/RomDetail.xaml", UriKind.RelativeOrAbsolute);
 
         }

@@ -85,7 +85,7 @@ namespace Downloader
                 this.txtDownloadPath.Text = dialog.SelectedPath.EndsWith( "\\" ) ? dialog.SelectedPath : dialog.SelectedPath + "\\";
                 // Saving here raises ConfigurationChanged, which reloads the same value into the
                 // text box.
-                ConfigurationManager.SetPluginConfiguration( "RomDownloadConfig", "Download", "DownloadPath", (string)this.txtDownloadPath.Text );
+                ConfigurationManager.SetPluginConfiguration( "RomDownloadConfig", "Download", "DownloadPath", this.txtDownloadPath.Text );
             }
         }
 
