@@ -3,11 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using BravatoHelper.Core.Interface;
 using BravatoHelper.Core.Model;
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Forms;
-using BravatoHelper.Core.Interface;
-using BravatoHelper.Core.Model;
 
 namespace Downloader
 {
