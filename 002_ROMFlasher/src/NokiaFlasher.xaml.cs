@@ -29,7 +29,7 @@ namespace ROMFlasher
         private int _retry = 0;
         private bool _completed;
         private string _path;
-        private string _error;
+        private string _flashTime;
         public DateTime time;
         public FlashDllCaller Fdc;
 
@@ -108,7 +108,7 @@ namespace ROMFlasher
             pb_Process.Value = FlashMessgeHandler.getProgressNum(message);
             if (message.Contains("PM_STEP_FLASH_DONE"))
             {
-                _error = FlashMessgeHandler.GetFlashTime(message);
+                _flashTime = FlashMessgeHandler.GetFlashTime(message);
             }
         }
 
@@ -134,7 +134,7 @@ namespace ROMFlasher
         private void StartFlash()
         {
             time = DateTime.Now;
-            _error = null;
+            _flashTime = null;
             pb_Process.Maximum = 100;
             btn_Flash.IsEnabled = false;
             btn_Flash.Content = "刷机中....";
@@ -163,19 +163,19 @@ namespace ROMFlasher
             }
             // Mode 0 attaches OnRebootCompleted before the reboot begins.
             InitializeBgWorker(0);
-            var s = "--linearbootmode 2";
+            var options = "--linearbootmode 2";
             // Any options stored in Fdc.OptionsString are added after the linear boot mode switch;
             // StartFlash clears them before each flash.
             if (!string.IsNullOrEmpty(Fdc.OptionsString))
             {
-                s = s + " " + Fdc.OptionsString;
+                options = options + " " + Fdc.OptionsString;
             }
             btn_Flash.IsEnabled = false;
             if (_noticed)
             {
                 OnStatusMessage(this, "刷机成功");
             }
-            Fdc.ReBoot(Fdc.ComPort, s);
+            Fdc.ReBoot(Fdc.ComPort, options);
         }
 
         /// <summary>
@@ -247,11 +247,11 @@ namespace ROMFlasher
             if (Fdc.FlashResult == 0)
             {
                 img_show.Source = new BitmapImage(new Uri(@"Images\usbdisconnected.png", UriKind.RelativeOrAbsolute));
-                // _error holds the flash time parsed from this flash's PM_STEP_FLASH_DONE message;
+                // _flashTime holds the flash time parsed from this flash's PM_STEP_FLASH_DONE message;
                 // without one it is null and the time is computed below.
-                if (!string.IsNullOrEmpty(_error))
+                if (!string.IsNullOrEmpty(_flashTime))
                 {
-                    ModernDialog.ShowMessage(string.Format(".刷机完成 ,共计用时 {0}", _error), "成功",
+                    ModernDialog.ShowMessage(string.Format(".刷机完成 ,共计用时 {0}", _flashTime), "成功",
                                              MessageBoxButton.OK);
                     txtRomPath.Text = "";
                     _noticed = true;
