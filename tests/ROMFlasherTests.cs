@@ -69,7 +69,7 @@ namespace BravatoHelper.Tests
             var lines = new List<string>();
             var fdc = ReadyCaller(lines);
             fdc.FolderPath = _rom;
-            fdc.FileXml1 = Path.GetFileName(fdc.InitializeFileList(_rom, "*.fls"));
+            fdc.RomFileName = Path.GetFileName(fdc.InitializeFileList(_rom, "*.fls"));
             fdc.OptionsString = string.Empty;
             fdc.AbortIfDPPFormat = true;
             fdc.SaveState();
@@ -88,7 +88,7 @@ namespace BravatoHelper.Tests
         {
             var fdc = ReadyCaller(new List<string>());
             fdc.FolderPath = _rom;
-            fdc.FileXml1 = "missing.fls";
+            fdc.RomFileName = "missing.fls";
             fdc.SaveState();
 
             RunAndWait(fdc, fdc.StartFlash);

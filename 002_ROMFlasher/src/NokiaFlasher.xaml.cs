@@ -70,10 +70,10 @@ namespace ROMFlasher
         public SerializableDictionary<string, string> FlashReady(string path)
         {
             // The first *.fls file found in the folder becomes the ROM, and its file name is also
-            // given to Fdc.FileXml1.
+            // given to Fdc.RomFileName.
             _path = Fdc.InitializeFileList(path, "*.fls");
             txtRomPath.Text = Path.GetFileName(_path);
-            Fdc.FileXml1 = Path.GetFileName(_path);
+            Fdc.RomFileName = Path.GetFileName(_path);
             Fdc.FolderPath = path;
             // The ROM folder is marked hidden; End and the completion handlers later delete it
             // recursively.

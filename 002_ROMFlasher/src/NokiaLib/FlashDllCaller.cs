@@ -24,7 +24,7 @@ namespace ROMFlasher.NokiaLib
 
         public readonly BackgroundWorker BgWorker = new BackgroundWorker();
 
-        public string FileXml1;
+        public string RomFileName;
         public string FolderPath;
         public string ComPort;
         public string OptionsString;
@@ -76,7 +76,7 @@ namespace ROMFlasher.NokiaLib
         /// </summary>
         public void SaveState()
         {
-            _flashArgs = string.Format("\"{0}\"", Path.Combine(FolderPath, FileXml1));
+            _flashArgs = string.Format("\"{0}\"", Path.Combine(FolderPath, RomFileName));
             if (AbortIfDPPFormat)
             {
                 _flashArgs += " --abortifdppformat";
@@ -89,7 +89,7 @@ namespace ROMFlasher.NokiaLib
 
         public void StartFlash()
         {
-            OnStatusMessage("正在刷入 " + FileXml1);
+            OnStatusMessage("正在刷入 " + RomFileName);
             BgWorker.RunWorkerAsync(new[] { "flash", string.Format("flash \"{0}\" {1}", ComPort, _flashArgs) });
         }
 
