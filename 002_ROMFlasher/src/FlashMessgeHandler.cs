@@ -38,13 +38,11 @@ namespace ROMFlasher
             {
                 // Each Replace hits every occurrence anywhere in the line, not just the one next
                 // to "Flash elapsed". This chain matches GetFlashTime, so change both together.
-                message = message.Replace("Flash elapsed", Properties.Resources.Elapsed).Replace("second", Properties.Resources.Second).Replace("Total", Properties.Resources.Total);
-                return message;
+                return message.Replace("Flash elapsed", Properties.Resources.Elapsed).Replace("second", Properties.Resources.Second).Replace("Total", Properties.Resources.Total);
             }
             else if (message.Contains("Program end"))
             {
-                message = message.Replace("Program end", Properties.Resources.ProgramEnd);
-                return message;
+                return message.Replace("Program end", Properties.Resources.ProgramEnd);
             }
 
             return message;
@@ -79,8 +77,7 @@ namespace ROMFlasher
         {
             if (message.Contains("Flash elapsed"))
             {
-                message=message.Replace("Flash elapsed",Properties.Resources.Elapsed).Replace("second",Properties.Resources.Second).Replace("Total", Properties.Resources.Total);
-                return message;
+                return message.Replace("Flash elapsed",Properties.Resources.Elapsed).Replace("second",Properties.Resources.Second).Replace("Total", Properties.Resources.Total);
             }
             else
             {
