@@ -96,7 +96,7 @@ namespace ROMFlasher
             // the Dispatcher rather than directly.
             Dispatcher.Invoke(new Action(() => UpdateProgress(message)), new object[0]);
             string converted = FlashMessgeHandler.ConvertMessage(message);
-            (CoreServices).SendNotification(this, converted);
+            CoreServices.SendNotification(this, converted);
             // The handler is removed and added again on every progress message, so the DLL caller
             // keeps exactly one OnDllProgressStatus subscription.
             Fdc.ClearDllProgressStatusHandler();
@@ -243,7 +243,7 @@ namespace ROMFlasher
 
         private void OnFlashCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            (CoreServices).SendNotification(this, Fdc.StrResult);
+            CoreServices.SendNotification(this, Fdc.StrResult);
             if (Fdc.FlashResult == 0)
             {
                 img_show.Source = new BitmapImage(new Uri(@"Images\usbdisconnected.png", UriKind.RelativeOrAbsolute));
@@ -313,7 +313,7 @@ namespace ROMFlasher
 
         public void OnStatusMessage(object sender, string message)
         {
-            (CoreServices).SendNotification(this, message);
+            CoreServices.SendNotification(this, message);
         }
 
         private void OnImageMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
