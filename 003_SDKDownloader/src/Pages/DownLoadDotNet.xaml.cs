@@ -29,12 +29,12 @@ namespace SDKDownloader.Pages
         public DownLoadDotNet()
         {
             InitializeComponent();
-            this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
+            this.Loaded += new RoutedEventHandler(DownLoadDotNet_Loaded);
         }
         public DownLoadDotNet(string pamars)
         {
             InitializeComponent();
-            this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
+            this.Loaded += new RoutedEventHandler(DownLoadDotNet_Loaded);
             switch (pamars)
             {
                 case "4.0":
@@ -58,7 +58,7 @@ namespace SDKDownloader.Pages
 
             }
         }
-        void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        void DownLoadDotNet_Loaded(object sender, RoutedEventArgs e)
         {
             downloader = new WebClient();
             downloader.DownloadProgressChanged += new DownloadProgressChangedEventHandler(downloader_DownloadProgressChanged);
@@ -144,13 +144,13 @@ namespace SDKDownloader.Pages
             try
             {
                 ReportProgress("正在安装.net 4.0,请稍等", "", 100);
-                String App = (String)FildDownloadedFolder + "dotnet.exe";//exepath
-                if (!IsSigned(App))
+                String installerPath = (String)FildDownloadedFolder + "dotnet.exe";//exepath
+                if (!IsSigned(installerPath))
                 {
                     ReportError("安装程序没有有效的数字签名,已取消安装");
                     return;
                 }
-                Process installProcess = Process.Start(App);
+                Process installProcess = Process.Start(installerPath);
                 timer = new Timer((o) =>
                 {
                     if (installProcess.HasExited)
