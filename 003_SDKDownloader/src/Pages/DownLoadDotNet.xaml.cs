@@ -144,7 +144,7 @@ namespace SDKDownloader.Pages
             try
             {
                 ReportProgress("正在安装.net 4.0,请稍等", "", 100);
-                String installerPath = (String)FildDownloadedFolder + "dotnet.exe";//exepath
+                String installerPath = FildDownloadedFolder + "dotnet.exe";//exepath
                 if (!IsSigned(installerPath))
                 {
                     ReportError("安装程序没有有效的数字签名,已取消安装");
