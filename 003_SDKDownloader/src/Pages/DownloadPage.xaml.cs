@@ -23,21 +23,20 @@ namespace SDKDownloader.Pages
         {
             if (pamars == null)
                 return;
-            var aa = pamars.ToString();
             // Any other text matches nothing and leaves the radio-button page shown.
-            if (aa == "SDK8.0")
+            if (pamars == "SDK8.0")
             {
                 this.Content = new DownloadSDK8();
             }
-            else if (aa == "SDK7.1")
+            else if (pamars == "SDK7.1")
             {
                 this.Content = new DownloadSDK7();
             }
-            else if (aa == ".NETFramework4.0")
+            else if (pamars == ".NETFramework4.0")
             {
                 this.Content = new DownLoadDotNet("4.0");
             }
-            else if (aa == ".NETFramework4.5")
+            else if (pamars == ".NETFramework4.5")
             {
                 this.Content = new DownLoadDotNet("4.5");
             }
