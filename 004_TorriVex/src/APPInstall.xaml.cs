@@ -101,7 +101,7 @@ namespace TorriVex
         /// <summary>
         /// 连接窗口
         /// </summary>
-        private void ConnectionWindow_Button_Click(object e, RoutedEventArgs o)
+        private void ConnectionWindow_Button_Click(object sender, RoutedEventArgs e)
         {
             // Only one connection window exists at a time. A second click brings the open window
             // to the front instead of opening another.
@@ -115,7 +115,7 @@ namespace TorriVex
         }
 
 
-        void window_Closed(object e, EventArgs o)
+        void window_Closed(object sender, EventArgs e)
         {
             // Clearing the reference on close makes the next click build a fresh window, because a
             // closed WPF window cannot be shown again.
@@ -131,26 +131,26 @@ namespace TorriVex
         /// <summary>
         /// 拖拽
         /// </summary>
-        private void dg_list_DragEnter(object e, System.Windows.DragEventArgs o)
+        private void dg_list_DragEnter(object sender, System.Windows.DragEventArgs e)
         {
             // Only file drops are accepted. Other data shows the "none" cursor and is never
             // dropped.
-            if (o.Data.GetDataPresent(System.Windows.DataFormats.FileDrop))
-                o.Effects = System.Windows.DragDropEffects.All;
+            if (e.Data.GetDataPresent(System.Windows.DataFormats.FileDrop))
+                e.Effects = System.Windows.DragDropEffects.All;
             else
-                o.Effects = System.Windows.DragDropEffects.None;
+                e.Effects = System.Windows.DragDropEffects.None;
         }
 
         /// <summary>
         /// 放下的时候返回文件名
         /// </summary>
-        private void dg_list_Drop(object e, System.Windows.DragEventArgs o)
+        private void dg_list_Drop(object sender, System.Windows.DragEventArgs e)
         {
             List<string> array = new List<string> { };
-            int length = ((string[])o.Data.GetData(System.Windows.DataFormats.FileDrop)).Length;
+            int length = ((string[])e.Data.GetData(System.Windows.DataFormats.FileDrop)).Length;
             for (int i = 0; i < length; i++)
             {
-                string az = ((string[])o.Data.GetData(System.Windows.DataFormats.FileDrop)).GetValue(i).ToString();
+                string az = ((string[])e.Data.GetData(System.Windows.DataFormats.FileDrop)).GetValue(i).ToString();
                 // The extension test ignores case, as the browse dialog does, so "A.XAP" is taken.
                 if (string.Equals(System.IO.Path.GetExtension(az), ".xap", StringComparison.OrdinalIgnoreCase))
                 {
@@ -173,7 +173,7 @@ namespace TorriVex
         /// <summary>
         /// 安装选中的应用
         /// </summary>
-        private void btn_Install_Click(object e, RoutedEventArgs o)
+        private void btn_Install_Click(object sender, RoutedEventArgs e)
         {
             // If the device is not connected, the connection dialog is shown modally. The check is
             // then repeated, so the install goes ahead only if the user actually connected.
@@ -215,12 +215,12 @@ namespace TorriVex
         /// Completion handler for the single uninstall. The result text set by the handler's work
         /// method becomes both the status text and its tooltip.
         /// </summary>
-        void BgWorker_RunWorkerCompleted_1(object e, RunWorkerCompletedEventArgs o)
+        void BgWorker_RunWorkerCompleted_1(object sender, RunWorkerCompletedEventArgs e)
         {
             IsEnabled = true;
             pb_showprogress.Visibility = System.Windows.Visibility.Collapsed;
-            txt_status.Text = o.Result.ToString();
-            txt_status.ToolTip = o.Result.ToString();
+            txt_status.Text = e.Result.ToString();
+            txt_status.ToolTip = e.Result.ToString();
         }
     
         #endregion
@@ -229,13 +229,13 @@ namespace TorriVex
         /// <summary>
         /// Completion handler for the single install.
         /// </summary>
-        void BgWorker_RunWorkerCompleted(object e, RunWorkerCompletedEventArgs o)
+        void BgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (IsEnabled == false)
                 IsEnabled = true;
             pb_showprogress.Visibility = System.Windows.Visibility.Collapsed;
-            txt_status.Text = o.Result.ToString();
-            txt_status.ToolTip = o.Result.ToString();
+            txt_status.Text = e.Result.ToString();
+            txt_status.ToolTip = e.Result.ToString();
         }
 
 
@@ -247,7 +247,7 @@ namespace TorriVex
         /// <summary>
         /// 从列表中移除选中的应用并删除其解压目录
         /// </summary>
-        private void btn_Remove_Click(object e, System.Windows.RoutedEventArgs o)
+        private void btn_Remove_Click(object sender, System.Windows.RoutedEventArgs e)
         {
 
 
@@ -270,7 +270,7 @@ namespace TorriVex
             curretXAP = null;
         }
 
-        private void btn_Info_Click(object e, System.Windows.RoutedEventArgs o)
+        private void btn_Info_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             XapInfoPage xp;
 
@@ -285,7 +285,7 @@ namespace TorriVex
         /// <summary>
         /// 为选中ITEM时改变右边说明
         /// </summary>
-        private void dg_SelectionChanged(object e, System.Windows.Controls.SelectionChangedEventArgs o)
+        private void dg_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             if (dg_list.SelectedIndex != -1)
             {
@@ -299,7 +299,7 @@ namespace TorriVex
         /// <summary>
         /// 安装列表中的全部应用
         /// </summary>
-        private void btn_UpgradeXAP_Click(object e, RoutedEventArgs o)
+        private void btn_UpgradeXAP_Click(object sender, RoutedEventArgs e)
         {
             // An empty list returns before any connection prompt is shown.
             if (dg_list.Items.Count <= 0)
@@ -335,7 +335,7 @@ namespace TorriVex
 
 
 
-        private void LoadXAPNewVersion(object e, DoWorkEventArgs o)
+        private void LoadXAPNewVersion(object sender, DoWorkEventArgs e)
         {
 
             // This runs on the worker thread. Status text on the UI goes through
@@ -386,7 +386,7 @@ namespace TorriVex
         }
 
 
-        private void LoadXAPNewVersion(object e, RunWorkerCompletedEventArgs o)
+        private void LoadXAPNewVersion(object sender, RunWorkerCompletedEventArgs e)
         {
             IsEnabled = true;
 
@@ -405,7 +405,7 @@ namespace TorriVex
         /// <summary>
         /// 清除所有
         /// </summary>
-        private void btn_Clear_Click(object e, RoutedEventArgs o)
+        private void btn_Clear_Click(object sender, RoutedEventArgs e)
         {
             // Each extracted folder (under the entry's CacheFolder) is deleted only if it exists, so
             // entries whose folder is already gone are skipped without error.
@@ -439,7 +439,7 @@ namespace TorriVex
 
         #region 不常用
 
-        private void btn_add_Click(object e, RoutedEventArgs o)
+        private void btn_add_Click(object sender, RoutedEventArgs e)
         {
             OpenFileDialog dlg = new OpenFileDialog();
             List<string> b = new List<string>();
@@ -470,7 +470,7 @@ namespace TorriVex
         /// <summary>
         /// 卸载列表中的全部应用
         /// </summary>
-        private void btn_Check_Click(object e, RoutedEventArgs o)
+        private void btn_Check_Click(object sender, RoutedEventArgs e)
         {
             if (handler.Isconntion() == false)
             {
@@ -502,7 +502,7 @@ namespace TorriVex
         /// <summary>
         /// 卸载选中的应用
         /// </summary>
-        private void btn_UninstallXAPs_Click(object e, RoutedEventArgs o)
+        private void btn_UninstallXAPs_Click(object sender, RoutedEventArgs e)
         {
             if (handler.Isconntion() == false)
             {
@@ -544,7 +544,7 @@ namespace TorriVex
         /// <summary>
         /// 遍历列表，卸载手机中已安装的应用
         /// </summary>
-        private void CheckIsInstall(object e, DoWorkEventArgs o)
+        private void CheckIsInstall(object sender, DoWorkEventArgs e)
         {
             // Every entry gets one final status: uninstalled, not installed, or failed. A failure
             // does not stop the loop.
@@ -582,7 +582,7 @@ namespace TorriVex
         /// <summary>
         /// 遍历卸载完成
         /// </summary>
-        void CheckIsInstallWorkerCompleted(object e, RunWorkerCompletedEventArgs o)
+        void CheckIsInstallWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             IsEnabled = true;
 

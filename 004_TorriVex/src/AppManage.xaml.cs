@@ -140,9 +140,9 @@ BuildNumber = 0)]
     /// <summary>
     ///   加载按钮刷新页面
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void AppManage_Loaded(object e, RoutedEventArgs o)
+    private void AppManage_Loaded(object sender, RoutedEventArgs e)
     {
       this.LoadForm();
     }
@@ -214,9 +214,9 @@ BuildNumber = 0)]
     /// <summary>加载数据完成时回调函数
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void loaddata_RunWorkerCompleted(object e, RunWorkerCompletedEventArgs o)
+    private void loaddata_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
       // The backup root falls back to the "Backup" folder beside the executable when no BackupDir
       // setting exists.
@@ -263,9 +263,9 @@ BuildNumber = 0)]
     /// <summary> 读取文件列表完成时回调函数
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void loadfiles_RunWorkerCompleted(object e, RunWorkerCompletedEventArgs o)
+    private void loadfiles_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
       this.IsEnabled = true;
       this.pb_loadshow.Visibility = Visibility.Collapsed;
@@ -284,9 +284,9 @@ BuildNumber = 0)]
     /// <summary>挑出配置界面
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void mbtn_myapp_Click(object e, RoutedEventArgs o)
+    private void mbtn_myapp_Click(object sender, RoutedEventArgs e)
     {
       this.appview.isLoad = false;
       if (this.unityHandler.Isconntion())
@@ -308,9 +308,9 @@ BuildNumber = 0)]
     /// <summary>向上返回一个目录
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void mbtn_back_Click(object e, RoutedEventArgs o)
+    private void mbtn_back_Click(object sender, RoutedEventArgs e)
     {
       // Going back cuts the path at its last backslash. For example, "\Shared\Media" becomes
       // "\Shared", and then "\Shared" becomes "", which is the app root, where back is disabled.
@@ -333,9 +333,9 @@ BuildNumber = 0)]
     /// <summary>选择应用显示一些信息
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void list_app_SelectionChanged(object e, System.Windows.Controls.SelectionChangedEventArgs o)
+    private void list_app_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
     {
       String BackupDir = this.ConfigurationManager.GetPluginConfiguration<string>(@"Config",
                                                                             @"BackupDir",
@@ -374,9 +374,9 @@ BuildNumber = 0)]
     /// <summary>进入选中应用的文件目录
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void OpenAppFiles_Click(object e, RoutedEventArgs o)
+    private void OpenAppFiles_Click(object sender, RoutedEventArgs e)
     {
       if (this.list_app.SelectedIndex == -1)
         return;
@@ -399,11 +399,11 @@ BuildNumber = 0)]
       }
     }
 
-    private void LaunchApp_Click(object e, RoutedEventArgs o)
+    private void LaunchApp_Click(object sender, RoutedEventArgs e)
     {
       try
       {
-        ((e as Button).Tag as IRemoteApplication).Launch();
+        ((sender as Button).Tag as IRemoteApplication).Launch();
       }
       catch (Microsoft.SmartDevice.Connectivity.SmartDeviceException ex)
       {
@@ -411,11 +411,11 @@ BuildNumber = 0)]
       }
     }
 
-    private void TerminateApp_Click(object e, RoutedEventArgs o)
+    private void TerminateApp_Click(object sender, RoutedEventArgs e)
     {
       try
       {
-        ((e as Button).Tag as IRemoteApplication).TerminateRunningInstances();
+        ((sender as Button).Tag as IRemoteApplication).TerminateRunningInstances();
       }
       catch (Microsoft.SmartDevice.Connectivity.SmartDeviceException ex)
       {
@@ -426,16 +426,16 @@ BuildNumber = 0)]
     /// <summary>卸载应用
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void UninstallApp_Click(object e, RoutedEventArgs o)
+    private void UninstallApp_Click(object sender, RoutedEventArgs e)
     {
       try
       {
         // The app's ProductID is the key the handler uses to uninstall it in the background.
-        var guid = ((e as Button).Tag as IRemoteApplication).ProductID;
+        var guid = ((sender as Button).Tag as IRemoteApplication).ProductID;
         // The clicked row becomes the selected one, which the completion handler removes.
-        this.list_app.SelectedItem = (e as Button).DataContext;
+        this.list_app.SelectedItem = (sender as Button).DataContext;
 
         this.unityHandler.BgWorker = new BackgroundWorker();
         this.unityHandler.BgWorker.DoWork += new DoWorkEventHandler(this.unityHandler.UnIntsallAppFromGuid);
@@ -451,11 +451,11 @@ BuildNumber = 0)]
       }
     }
 
-    private void UninstallApp_RunWorkerCompleted(object e, RunWorkerCompletedEventArgs o)
+    private void UninstallApp_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
       // After a successful uninstall, the selected row is removed from the list; the control is
       // disabled while the worker runs, so the selection cannot change.
-      if (o.Error == null && (string)o.Result == "True")
+      if (e.Error == null && (string)e.Result == "True")
       {
         this.appview.RemoApp(this.list_app.SelectedItem as WPApps);
       }
@@ -463,10 +463,10 @@ BuildNumber = 0)]
       this.pb_loadshow.Visibility = Visibility.Collapsed;
 
       // The worker's result, or its error, is shown as text.
-      FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(o.Error != null ? o.Error.Message : (o.Result).ToString(), "", System.Windows.MessageBoxButton.OK);
+      FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(e.Error != null ? e.Error.Message : (e.Result).ToString(), "", System.Windows.MessageBoxButton.OK);
     }
 
-    private void dg_filelist_SelectionChanged(object e, SelectionChangedEventArgs o)
+    private void dg_filelist_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
       if (this.dg_filelist.SelectedIndex == -1)
         this.Grid_appfile.DataContext = null;
@@ -477,9 +477,9 @@ BuildNumber = 0)]
     /// <summary>进入选中的目录
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void OpenFolder_Click(object e, RoutedEventArgs o)
+    private void OpenFolder_Click(object sender, RoutedEventArgs e)
     {
       if (!this.unityHandler.Isconntion())
       {
@@ -500,9 +500,9 @@ BuildNumber = 0)]
     /// <summary>下载选中的文件
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void DownloadFile_Click(object e, RoutedEventArgs o)
+    private void DownloadFile_Click(object sender, RoutedEventArgs e)
     {
       // When the "always ask" setting is true, the user picks the target folder each time;
       // otherwise the configured Download folder beside the executable is used.
@@ -544,9 +544,9 @@ BuildNumber = 0)]
       this.unityHandler.BgWorker.RunWorkerAsync(file);
     }
 
-    private void DownloadFile_DoWork(object e, DoWorkEventArgs o)
+    private void DownloadFile_DoWork(object sender, DoWorkEventArgs e)
     {
-      var file = o.Argument as WPAppFiles;
+      var file = e.Argument as WPAppFiles;
       String fileName = file.FileName;
 
       if (!file.IsDirectory)
@@ -578,9 +578,9 @@ BuildNumber = 0)]
     /// <summary>下载选中的文件后从手机上删除
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void MoveFile_Click(object e, RoutedEventArgs o)
+    private void MoveFile_Click(object sender, RoutedEventArgs e)
     {
       bool askDownloadDir = Convert.ToBoolean(this.ConfigurationManager.GetPluginConfiguration<string>(@"Config", @"AlaysAskDownloadDir", @"IsMutxeFile", @"False"));
 
@@ -618,9 +618,9 @@ BuildNumber = 0)]
       this.unityHandler.BgWorker.RunWorkerAsync(file);
     }
 
-    private void MoveFile_DoWork(object e, DoWorkEventArgs o)
+    private void MoveFile_DoWork(object sender, DoWorkEventArgs e)
     {
-      var file = o.Argument as WPAppFiles;
+      var file = e.Argument as WPAppFiles;
       String fileName = file.FileName;
 
       if (file.IsDirectory)
@@ -642,13 +642,13 @@ BuildNumber = 0)]
     /// <summary>文件传输完成时回调函数
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void FileTransfer_RunWorkerCompleted(object e, RunWorkerCompletedEventArgs o)
+    private void FileTransfer_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-      if (o.Error != null)
+      if (e.Error != null)
       {
-        FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(o.Error.Message, @"文件传输失败", System.Windows.MessageBoxButton.OK);
+        FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(e.Error.Message, @"文件传输失败", System.Windows.MessageBoxButton.OK);
       }
       this.IsEnabled = true;
       this.pb_loadshow.Visibility = Visibility.Collapsed;
@@ -662,9 +662,9 @@ BuildNumber = 0)]
     /// <summary>删除选中的文件或目录
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void DeleteFile_Click(object e, RoutedEventArgs o)
+    private void DeleteFile_Click(object sender, RoutedEventArgs e)
     {
       WPAppFiles app = this.dg_filelist.Items[this.dg_filelist.SelectedIndex] as WPAppFiles;
       if (app.IsDirectory)
@@ -681,9 +681,9 @@ BuildNumber = 0)]
     /// <summary>展开新建目录和状态消息框
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void mbtn_CreatFolder_Click(object e, RoutedEventArgs o)
+    private void mbtn_CreatFolder_Click(object sender, RoutedEventArgs e)
     {
       // This button toggles the new-folder box: one click shows it, the next hides it.
       this.Border_Creat.Visibility = (this.Border_Creat.Visibility == Visibility.Visible) ? Visibility.Collapsed : Visibility.Visible;
@@ -693,9 +693,9 @@ BuildNumber = 0)]
     /// <summary>删除当前目录
     /// 
     /// </summary>
+    /// <param name="sender"></param>
     /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void mbtn_DeleteFolder_Click(object e, RoutedEventArgs o)
+    private void mbtn_DeleteFolder_Click(object sender, RoutedEventArgs e)
     {
       if (this.dg_filelist.Items.Count == 0)
       {
@@ -729,7 +729,7 @@ BuildNumber = 0)]
       this.loadWpFile();
     }
 
-    private void mbtn_AddFiles_Click(object e, RoutedEventArgs o)
+    private void mbtn_AddFiles_Click(object sender, RoutedEventArgs e)
     {
       if (this.list_app.SelectedIndex == -1)
       {
@@ -769,9 +769,9 @@ BuildNumber = 0)]
     }
 
 
-    private void UploadFiles_DoWork(object e, DoWorkEventArgs o)
+    private void UploadFiles_DoWork(object sender, DoWorkEventArgs e)
     {
-      IRemoteIsolatedStorageFile appIso = o.Argument as IRemoteIsolatedStorageFile;
+      IRemoteIsolatedStorageFile appIso = e.Argument as IRemoteIsolatedStorageFile;
 
       foreach (String file in this.uploadFiles)
       {
@@ -788,7 +788,7 @@ BuildNumber = 0)]
       }
     }
 
-    private void btn_CreatFolder_Click(object e, RoutedEventArgs o)
+    private void btn_CreatFolder_Click(object sender, RoutedEventArgs e)
     {
       if (string.IsNullOrEmpty(this.txt_dirName.Text))
       {
@@ -830,7 +830,7 @@ BuildNumber = 0)]
 
 
 
-    private void mbtn_backup_Click(object e, RoutedEventArgs o)
+    private void mbtn_backup_Click(object sender, RoutedEventArgs e)
     {
       if (!this.unityHandler.Isconntion())
       {
@@ -862,12 +862,12 @@ BuildNumber = 0)]
       }
     }
 
-    private void Backup_RunWorkerCompleted(object e, RunWorkerCompletedEventArgs o)
+    private void Backup_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
       // A failed backup is reported and leaves the restore buttons as they were.
-      if (o.Error != null)
+      if (e.Error != null)
       {
-        FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(o.Error.Message, @"备份失败", System.Windows.MessageBoxButton.OK);
+        FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(e.Error.Message, @"备份失败", System.Windows.MessageBoxButton.OK);
       }
       else
       {
@@ -891,7 +891,7 @@ BuildNumber = 0)]
 
 
 
-    private void mbtn_restore_Click(object e, RoutedEventArgs o)
+    private void mbtn_restore_Click(object sender, RoutedEventArgs e)
     {
       if (!this.unityHandler.Isconntion())
       {
@@ -921,9 +921,9 @@ BuildNumber = 0)]
       }
     }
 
-    private void Restore_RunWorkerCompleted(object e, RunWorkerCompletedEventArgs o)
+    private void Restore_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-      FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(o.Error != null ? o.Error.Message : @"恢复完成!", o.Error != null ? @"恢复失败" : @"恢复提示", System.Windows.MessageBoxButton.OK);
+      FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(e.Error != null ? e.Error.Message : @"恢复完成!", e.Error != null ? @"恢复失败" : @"恢复提示", System.Windows.MessageBoxButton.OK);
 
       this.IsEnabled = true;
       this.pb_loadshow.Visibility = Visibility.Collapsed;
@@ -935,7 +935,7 @@ BuildNumber = 0)]
     }
 
 
-    private void mbtn_Deleted_Click(object e, RoutedEventArgs o)
+    private void mbtn_Deleted_Click(object sender, RoutedEventArgs e)
     {
       String backupDir = this.ConfigurationManager.GetPluginConfiguration<string>(@"Config",
                                                                             @"BackupDir",
@@ -978,7 +978,7 @@ BuildNumber = 0)]
       this.mbtn_checkBackup.IsEnabled = false;
     }
 
-    private void mbtn_checkBackup_Click(object e, RoutedEventArgs o)
+    private void mbtn_checkBackup_Click(object sender, RoutedEventArgs e)
     {
       String BackupDir = this.ConfigurationManager.GetPluginConfiguration<string>(@"Config",
                                                                             @"BackupDir",
@@ -1015,18 +1015,18 @@ BuildNumber = 0)]
     /// <summary>显示处理过程中的状态消息
     /// 
     /// </summary>
-    /// <param name="e"></param>
-    /// <param name="o"></param>
-    private void unityHandler_StatusMessage(object e, string o)
+    /// <param name="sender"></param>
+    /// <param name="message"></param>
+    private void unityHandler_StatusMessage(object sender, string message)
     {
       // Invoke is synchronous, so the worker waits until the UI shows each message.
       this.Dispatcher.Invoke(new Action(() =>
                                           {
-                                            this.txt_status.Text = o;
+                                            this.txt_status.Text = message;
                                           }));
     }
 
-    private void list_app_Sorting(object e, DataGridSortingEventArgs o)
+    private void list_app_Sorting(object sender, DataGridSortingEventArgs e)
     {
       // Sorting is left to the view model, which reorders WPAppsItems itself.
       this.appview.AppSort();
