@@ -354,9 +354,9 @@ namespace TorriVex
                     // id.
                     if (UnityHandler.device.IsApplicationInstalled(xap.Guid))
                     {
-                        ((IRemoteApplication)UnityHandler.device.GetApplication(xap.Guid)).UpdateApplication(xap.Genre, "", xap.FileName);
+                        UnityHandler.device.GetApplication(xap.Guid).UpdateApplication(xap.Genre, "", xap.FileName);
 
-                        IRemoteApplication app3 = (IRemoteApplication)UnityHandler.device.GetApplication(xap.Guid);
+                        IRemoteApplication app3 = UnityHandler.device.GetApplication(xap.Guid);
 
                         // The app object is fetched again after the update, and icon and manifest
                         // info are applied to that fresh object.
@@ -364,7 +364,7 @@ namespace TorriVex
                     }
                     else
                     {
-                        IRemoteApplication app = (IRemoteApplication)UnityHandler.device.InstallApplication(xap.Guid, xap.Guid, xap.Genre, "", xap.FileName);
+                        IRemoteApplication app = UnityHandler.device.InstallApplication(xap.Guid, xap.Guid, xap.Genre, "", xap.FileName);
 
                         handler.SetAppInfo(app, xap.IconPath, xap.XMLPath);
                     }
@@ -559,7 +559,7 @@ namespace TorriVex
                 {
                     if (UnityHandler.device.IsApplicationInstalled(xap.Guid))
                     {
-                        IRemoteApplication app3 = (IRemoteApplication)UnityHandler.device.GetApplication(xap.Guid);
+                        IRemoteApplication app3 = UnityHandler.device.GetApplication(xap.Guid);
 
                         app3.Uninstall();
 

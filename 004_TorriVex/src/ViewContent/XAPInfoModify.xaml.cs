@@ -171,7 +171,7 @@ namespace TorriVex.ViewContent
                 // All resolutions are dropped, then the edited list is added in their place, so
                 // unchecked ones leave the document and checked ones are added.
                 resolutions.RemoveNodes();
-                resolutions.Add(mm.Cast<XElement>());
+                resolutions.Add(mm);
             }
             doc.Save(Path.Combine(xap.CacheFolder, Path.GetFileNameWithoutExtension(xap.FileName), "WMAppManifest.xml"));
 
