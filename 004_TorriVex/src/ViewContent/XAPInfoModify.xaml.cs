@@ -138,40 +138,38 @@ namespace TorriVex.ViewContent
                 var resolutions = doc.Descendants("ScreenResolutions").ToList()[0];
                 var nn = resolutions.Elements("ScreenResolution").ToList();
 
-                // mm is the same list instance as nn, so every edit below also changes nn.
-                var mm =  nn;
                 if (cb_WVGA.IsChecked == true)
                 {
-                    mm = SetAttributeValue(mm, "ID_RESOLUTION_WVGA", CheckNode(mm, "ID_RESOLUTION_WVGA"));
+                    nn = SetAttributeValue(nn, "ID_RESOLUTION_WVGA", CheckNode(nn, "ID_RESOLUTION_WVGA"));
                 }
                 else
                 {
-                    mm = RemoveNode(mm, "ID_RESOLUTION_WVGA");
+                    nn = RemoveNode(nn, "ID_RESOLUTION_WVGA");
                 }
                 
                 if (cb_WXGA.IsChecked==true)
                 {
-                    mm = SetAttributeValue(mm, "ID_RESOLUTION_WXGA", CheckNode(mm, "ID_RESOLUTION_WXGA"));
+                    nn = SetAttributeValue(nn, "ID_RESOLUTION_WXGA", CheckNode(nn, "ID_RESOLUTION_WXGA"));
                 }
                 else
                 {
-                    mm = RemoveNode(mm, "ID_RESOLUTION_WXGA");
+                    nn = RemoveNode(nn, "ID_RESOLUTION_WXGA");
                 }
 
                 if (cb_720P.IsChecked==true)
                 {
-                    mm = SetAttributeValue(mm, "ID_RESOLUTION_HD720P", CheckNode(mm, "ID_RESOLUTION_HD720P"));
+                    nn = SetAttributeValue(nn, "ID_RESOLUTION_HD720P", CheckNode(nn, "ID_RESOLUTION_HD720P"));
                 }
                 else
                 {
-                    mm = RemoveNode(mm, "ID_RESOLUTION_HD720P");
+                    nn = RemoveNode(nn, "ID_RESOLUTION_HD720P");
                 }
 
 
                 // All resolutions are dropped, then the edited list is added in their place, so
                 // unchecked ones leave the document and checked ones are added.
                 resolutions.RemoveNodes();
-                resolutions.Add(mm);
+                resolutions.Add(nn);
             }
             doc.Save(Path.Combine(xap.CacheFolder, Path.GetFileNameWithoutExtension(xap.FileName), "WMAppManifest.xml"));
 
