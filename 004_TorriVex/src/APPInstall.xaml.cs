@@ -146,24 +146,24 @@ namespace TorriVex
         /// </summary>
         private void dg_list_Drop(object sender, System.Windows.DragEventArgs e)
         {
-            List<string> array = new List<string> { };
+            List<string> xapFiles = new List<string> { };
             int length = ((string[])e.Data.GetData(System.Windows.DataFormats.FileDrop)).Length;
             for (int i = 0; i < length; i++)
             {
-                string az = ((string[])e.Data.GetData(System.Windows.DataFormats.FileDrop)).GetValue(i).ToString();
+                string file = ((string[])e.Data.GetData(System.Windows.DataFormats.FileDrop)).GetValue(i).ToString();
                 // The extension test ignores case, as the browse dialog does, so "A.XAP" is taken.
-                if (string.Equals(System.IO.Path.GetExtension(az), ".xap", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(System.IO.Path.GetExtension(file), ".xap", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (vm.IsXAP(az))
+                    if (vm.IsXAP(file))
                     {
-                        array.Add(az);
+                        xapFiles.Add(file);
                     }
                 }
                 else continue;
             }
             // Only files that pass both the extension test and IsXAP reach the list. An empty list
             // is still passed on when nothing qualifies.
-            vm.LoadXAPData(array);
+            vm.LoadXAPData(xapFiles);
         }
 
         #endregion
@@ -356,11 +356,11 @@ namespace TorriVex
                     {
                         UnityHandler.device.GetApplication(xap.Guid).UpdateApplication(xap.Genre, "", xap.FileName);
 
-                        IRemoteApplication app3 = UnityHandler.device.GetApplication(xap.Guid);
+                        IRemoteApplication app = UnityHandler.device.GetApplication(xap.Guid);
 
                         // The app object is fetched again after the update, and icon and manifest
                         // info are applied to that fresh object.
-                        handler.SetAppInfo(app3, xap.IconPath, xap.XMLPath);
+                        handler.SetAppInfo(app, xap.IconPath, xap.XMLPath);
                     }
                     else
                     {
@@ -413,12 +413,12 @@ namespace TorriVex
             {
                 foreach (object item in dg_list.Items)
                 {
-                    XAPClass temp = item as XAPClass;//转成配置模块
+                    XAPClass xap = item as XAPClass;//转成配置模块
                     if (System.IO.Directory.Exists(
-                        string.Format(@"{0}\{1}", temp.CacheFolder, System.IO.Path.GetFileNameWithoutExtension(temp.FileName))))
+                        string.Format(@"{0}\{1}", xap.CacheFolder, System.IO.Path.GetFileNameWithoutExtension(xap.FileName))))
                     {
                         System.IO.Directory.Delete(
-                        string.Format(@"{0}\{1}", temp.CacheFolder, System.IO.Path.GetFileNameWithoutExtension(temp.FileName)), true);
+                        string.Format(@"{0}\{1}", xap.CacheFolder, System.IO.Path.GetFileNameWithoutExtension(xap.FileName)), true);
                     }
                 }
             }
@@ -442,7 +442,7 @@ namespace TorriVex
         private void btn_add_Click(object sender, RoutedEventArgs e)
         {
             OpenFileDialog dlg = new OpenFileDialog();
-            List<string> b = new List<string>();
+            List<string> xapFiles = new List<string>();
             // The dialog filter limits browsing to .XAP files. Each chosen file still has to pass
             // IsXAP.
             dlg.DefaultExt = "XAP File|*.XAP";//设定打开默认文件类型
@@ -458,12 +458,12 @@ namespace TorriVex
                     string fileName = files[i];
                     if (vm.IsXAP(fileName))
                     {
-                        b.Add(fileName);
+                        xapFiles.Add(fileName);
                     }
                     else continue;
 
                 }
-                vm.LoadXAPData(b);
+                vm.LoadXAPData(xapFiles);
             }
         }
 
@@ -559,9 +559,9 @@ namespace TorriVex
                 {
                     if (UnityHandler.device.IsApplicationInstalled(xap.Guid))
                     {
-                        IRemoteApplication app3 = UnityHandler.device.GetApplication(xap.Guid);
+                        IRemoteApplication app = UnityHandler.device.GetApplication(xap.Guid);
 
-                        app3.Uninstall();
+                        app.Uninstall();
 
                         xap.Status = "已卸载";
                     }

@@ -710,8 +710,8 @@ BuildNumber = 0)]
 
       // This deletes the folder currently shown, not the selected row, then moves one level up the
       // same way the back button does.
-      IRemoteIsolatedStorageFile ap = (this.list_app.Items[this.list_app.SelectedIndex] as WPApps).WPapp.GetIsolatedStore();
-      ap.DeleteDirectory(this.txt_path.Text);
+      IRemoteIsolatedStorageFile appIso = (this.list_app.Items[this.list_app.SelectedIndex] as WPApps).WPapp.GetIsolatedStore();
+      appIso.DeleteDirectory(this.txt_path.Text);
 
       if (this.txt_path.Text.Contains(@"\"))
       {
@@ -749,8 +749,8 @@ BuildNumber = 0)]
       dialog.Filter = @"任意文件(此应该选任意文件)|*";
       dialog.DefaultExt = "*.*";
 
-      var b = dialog.ShowDialog();
-      if (!b.Value)
+      var result = dialog.ShowDialog();
+      if (!result.Value)
       {
         return;
       }
@@ -820,10 +820,10 @@ BuildNumber = 0)]
         this.loadWpFile();
         this.Border_Creat.Visibility = Visibility.Collapsed;
       }
-      catch (Exception r)
+      catch (Exception ex)
       {
         // Device errors, such as an existing folder, are shown in the box instead of being thrown.
-        this.txt_error.Text = r.Message;
+        this.txt_error.Text = ex.Message;
       }
 
     }
@@ -958,8 +958,8 @@ BuildNumber = 0)]
       }
       else
       {
-        var ab = FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(@"你是否要永久删除该操作对应的配置文件目录", @"警告", MessageBoxButton.OKCancel);
-        if (!ab.Value)
+        var result = FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(@"你是否要永久删除该操作对应的配置文件目录", @"警告", MessageBoxButton.OKCancel);
+        if (!result.Value)
         {
           return;
         }

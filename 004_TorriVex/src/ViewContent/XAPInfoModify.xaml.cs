@@ -45,9 +45,9 @@ namespace TorriVex.ViewContent
         /// The Name attribute is compared exactly and case-sensitively; any element without a Name
         /// attribute throws.
         /// </summary>
-        public static bool CheckNode(List<XElement> ll, string nodevalue) 
+        public static bool CheckNode(List<XElement> nodes, string nodevalue) 
         {
-            foreach (var node in ll)
+            foreach (var node in nodes)
             {
                 if (node.Attribute("Name").Value==nodevalue)
                 {
@@ -57,30 +57,30 @@ namespace TorriVex.ViewContent
 
             return false;
         }
-        public static List<XElement> RemoveNode(List<XElement> ll, string nodevalue)
+        public static List<XElement> RemoveNode(List<XElement> nodes, string nodevalue)
         {
-            foreach (var node in ll)
+            foreach (var node in nodes)
             {
                 if (node.Attribute("Name").Value==nodevalue)
                 {
                     // The break is required: removing from the list inside foreach would make the
                     // next iteration throw.
-                    ll.Remove(node);
+                    nodes.Remove(node);
                     break;
                 }
             }
 
-            return ll;
+            return nodes;
         }
         /// <summary>
         /// When IsExists is true, the matching element is left with the same Name. Only the else
         /// branch adds a new element.
         /// </summary>
-        public static List<XElement> SetAttributeValue(List<XElement> ll, string nodevalue,bool IsExists)
+        public static List<XElement> SetAttributeValue(List<XElement> nodes, string nodevalue,bool IsExists)
         {
             if (IsExists)
             {
-                foreach (var node in ll)
+                foreach (var node in nodes)
                 {
                     if (node.Attribute("Name").Value==nodevalue)
                     {
@@ -93,10 +93,10 @@ namespace TorriVex.ViewContent
             {
                 var node=new XElement("ScreenResolution");
                 node.SetAttributeValue("Name",nodevalue);
-                ll.Add(node);
+                nodes.Add(node);
             }
 
-            return ll;
+            return nodes;
         }
 
         private void SaveToFile()
@@ -116,60 +116,60 @@ namespace TorriVex.ViewContent
                 doc = XDocument.Load(reader);
             }
             // Only the first App element is edited, and an exception is thrown if there is none.
-            var dd = doc.Descendants("App").ToList();
-            dd[0].Attribute("Title").Value = (txt_appname.Text);
-            dd[0].SetAttributeValue("Author", txt_Author.Text);
-            dd[0].SetAttributeValue("Publisher", txt_Publisher.Text);
-            dd[0].SetAttributeValue("Version", txt_Version.Text);
-            dd[0].SetAttributeValue("BitsPerPixel", rb_BitsPerPixel_16.IsChecked == true ? "16" : "32");
+            var apps = doc.Descendants("App").ToList();
+            apps[0].Attribute("Title").Value = (txt_appname.Text);
+            apps[0].SetAttributeValue("Author", txt_Author.Text);
+            apps[0].SetAttributeValue("Publisher", txt_Publisher.Text);
+            apps[0].SetAttributeValue("Version", txt_Version.Text);
+            apps[0].SetAttributeValue("BitsPerPixel", rb_BitsPerPixel_16.IsChecked == true ? "16" : "32");
             // Setting maps to "1", as the manifest is read; any other choice, including none, maps to "0".
-            dd[0].SetAttributeValue("HubType", rb_HubType_Setting.IsChecked == true ? "1" : "0");
-            dd[0].SetAttributeValue("Genre", rb_APPType_Soft.IsChecked == true ? "apps.normal" : "apps.games");
-            dd[0].SetAttributeValue("ProductID", txt_ProductID.Text);
-            dd[0].SetAttributeValue("Description", txt_Description.Text);
+            apps[0].SetAttributeValue("HubType", rb_HubType_Setting.IsChecked == true ? "1" : "0");
+            apps[0].SetAttributeValue("Genre", rb_APPType_Soft.IsChecked == true ? "apps.normal" : "apps.games");
+            apps[0].SetAttributeValue("ProductID", txt_ProductID.Text);
+            apps[0].SetAttributeValue("Description", txt_Description.Text);
             // PublisherID and the resolution list are written only for platform version "8.1".
             if (xap.PlatformVersion=="8.1")
             {
-                dd[0].SetAttributeValue("PublisherID", txt_PublisherID.Text);
+                apps[0].SetAttributeValue("PublisherID", txt_PublisherID.Text);
 
                 // Only the first ScreenResolutions element is used, and its ScreenResolution
                 // elements, the ones the manifest is read from, are collected. This throws if no
                 // such element exists.
                 var resolutions = doc.Descendants("ScreenResolutions").ToList()[0];
-                var nn = resolutions.Elements("ScreenResolution").ToList();
+                var resolutionNodes = resolutions.Elements("ScreenResolution").ToList();
 
                 if (cb_WVGA.IsChecked == true)
                 {
-                    nn = SetAttributeValue(nn, "ID_RESOLUTION_WVGA", CheckNode(nn, "ID_RESOLUTION_WVGA"));
+                    resolutionNodes = SetAttributeValue(resolutionNodes, "ID_RESOLUTION_WVGA", CheckNode(resolutionNodes, "ID_RESOLUTION_WVGA"));
                 }
                 else
                 {
-                    nn = RemoveNode(nn, "ID_RESOLUTION_WVGA");
+                    resolutionNodes = RemoveNode(resolutionNodes, "ID_RESOLUTION_WVGA");
                 }
                 
                 if (cb_WXGA.IsChecked==true)
                 {
-                    nn = SetAttributeValue(nn, "ID_RESOLUTION_WXGA", CheckNode(nn, "ID_RESOLUTION_WXGA"));
+                    resolutionNodes = SetAttributeValue(resolutionNodes, "ID_RESOLUTION_WXGA", CheckNode(resolutionNodes, "ID_RESOLUTION_WXGA"));
                 }
                 else
                 {
-                    nn = RemoveNode(nn, "ID_RESOLUTION_WXGA");
+                    resolutionNodes = RemoveNode(resolutionNodes, "ID_RESOLUTION_WXGA");
                 }
 
                 if (cb_720P.IsChecked==true)
                 {
-                    nn = SetAttributeValue(nn, "ID_RESOLUTION_HD720P", CheckNode(nn, "ID_RESOLUTION_HD720P"));
+                    resolutionNodes = SetAttributeValue(resolutionNodes, "ID_RESOLUTION_HD720P", CheckNode(resolutionNodes, "ID_RESOLUTION_HD720P"));
                 }
                 else
                 {
-                    nn = RemoveNode(nn, "ID_RESOLUTION_HD720P");
+                    resolutionNodes = RemoveNode(resolutionNodes, "ID_RESOLUTION_HD720P");
                 }
 
 
                 // All resolutions are dropped, then the edited list is added in their place, so
                 // unchecked ones leave the document and checked ones are added.
                 resolutions.RemoveNodes();
-                resolutions.Add(nn);
+                resolutions.Add(resolutionNodes);
             }
             doc.Save(Path.Combine(xap.CacheFolder, Path.GetFileNameWithoutExtension(xap.FileName), "WMAppManifest.xml"));
 
