@@ -215,7 +215,7 @@ namespace TorriVex
         /// Completion handler for the single uninstall. The result text set by the handler's work
         /// method becomes both the status text and its tooltip.
         /// </summary>
-        void BgWorker_RunWorkerCompleted_1(object sender, RunWorkerCompletedEventArgs e)
+        void Uninstall_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             IsEnabled = true;
             pb_showprogress.Visibility = System.Windows.Visibility.Collapsed;
@@ -470,7 +470,7 @@ namespace TorriVex
         /// <summary>
         /// 卸载列表中的全部应用
         /// </summary>
-        private void btn_Check_Click(object sender, RoutedEventArgs e)
+        private void btn_UninstallAll_Click(object sender, RoutedEventArgs e)
         {
             if (handler.Isconntion() == false)
             {
@@ -529,7 +529,7 @@ namespace TorriVex
             handler.BgWorker = new BackgroundWorker();
             handler.BgWorker.DoWork += new DoWorkEventHandler(handler.UnIntsallAppFromXAPClass);
 
-            handler.BgWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BgWorker_RunWorkerCompleted_1);
+            handler.BgWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Uninstall_RunWorkerCompleted);
 
             handler.Run(curretXAP);
         }

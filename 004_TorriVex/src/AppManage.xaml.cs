@@ -65,8 +65,8 @@ BuildNumber = 0)]
 
 
 
-    //设置界面
-    private ConnectWindow _configurationWindow;
+    //连接设备窗口
+    private ConnectWindow _connectWindow;
 
     #endregion
 
@@ -275,9 +275,9 @@ BuildNumber = 0)]
     }
 
 
-    void _configurationWindow_Closed(object sender, System.EventArgs e)
+    void _connectWindow_Closed(object sender, System.EventArgs e)
     {
-      this._configurationWindow = null;
+      this._connectWindow = null;
     }
 
 
@@ -295,12 +295,12 @@ BuildNumber = 0)]
         return;
       }
 
-      if (this._configurationWindow == null)
+      if (this._connectWindow == null)
       {
-        this._configurationWindow = new ConnectWindow(null);
-        this._configurationWindow.Closed += this._configurationWindow_Closed;
+        this._connectWindow = new ConnectWindow(null);
+        this._connectWindow.Closed += this._connectWindow_Closed;
       }
-      this._configurationWindow.ShowDialog();
+      this._connectWindow.ShowDialog();
     }
 
 

@@ -90,7 +90,7 @@ namespace TorriVex
 
         #endregion
         ConnectWindow connectWind;
-        private void btn_Disconnect_Click(object sender, RoutedEventArgs e)
+        private void btn_Connect_Click(object sender, RoutedEventArgs e)
         {
             if (connectWind == null)
             {
@@ -135,7 +135,7 @@ namespace TorriVex
             btn_Load.IsEnabled = true;
         }
 
-        private void btn_Disconnect_Click_1(object sender, RoutedEventArgs e)
+        private void btn_Disconnect_Click(object sender, RoutedEventArgs e)
         {
             // Disconnect is only called while a device reports as connected. The panel switches
             // back to the first grid either way.
