@@ -21,7 +21,7 @@ namespace TorriVex
 
         private const string StrINT = "IsolatedStore\\";
         private const string StrISOROOT = "%FOLDERID_APPID_ISOROOT%\\";
-        private static readonly MultiTargetingConnectivity platformConnectivity = new MultiTargetingConnectivity((int)CultureInfo.CurrentUICulture.LCID);
+        private static readonly MultiTargetingConnectivity platformConnectivity = new MultiTargetingConnectivity(CultureInfo.CurrentUICulture.LCID);
         private static readonly int XAP_L = StrISOROOT.Length;
         private static readonly int INT_L = StrINT.Length;
         private static IDevice rdevice;
@@ -217,13 +217,13 @@ namespace TorriVex
                 // through SetAppInfo.
                 if (device.IsApplicationInstalled(item.Guid))
                 {
-                    IRemoteApplication irapp = (IRemoteApplication)device.GetApplication(item.Guid);
+                    IRemoteApplication irapp = device.GetApplication(item.Guid);
                     irapp.UpdateApplication(item.Genre, "", item.FileName);
                     SetAppInfo(irapp, item.IconPath, item.XMLPath);
                 }
                 else
                 {
-                    IRemoteApplication newapp = (IRemoteApplication)device.InstallApplication(item.Guid, item.Guid, item.Genre, "", item.FileName);
+                    IRemoteApplication newapp = device.InstallApplication(item.Guid, item.Guid, item.Genre, "", item.FileName);
                     SetAppInfo(newapp, item.IconPath, item.XMLPath);
                 }
 
@@ -259,7 +259,7 @@ namespace TorriVex
             {
                 if (device.IsApplicationInstalled(vm.Guid))
                 {
-                    IRemoteApplication app = (IRemoteApplication)device.GetApplication(vm.Guid);
+                    IRemoteApplication app = device.GetApplication(vm.Guid);
                     app.Uninstall();
                     e.Result = string.Format("True:{0}", vm.Name);
                 }
@@ -292,7 +292,7 @@ namespace TorriVex
             {
                 if (device.IsApplicationInstalled(guidstr))
                 {
-                    IRemoteApplication app = (IRemoteApplication)device.GetApplication(guidstr);
+                    IRemoteApplication app = device.GetApplication(guidstr);
                     app.Uninstall();
                     e.Result = "True";
                 }
@@ -476,7 +476,7 @@ namespace TorriVex
             List<IRemoteFileInfo> dirorfilelist;
             try
             {
-                dirorfilelist = ((IRemoteIsolatedStorageFile)app.GetIsolatedStore()).GetDirectoryListing(filepath);
+                dirorfilelist = app.GetIsolatedStore().GetDirectoryListing(filepath);
             }
             catch
             {
@@ -502,7 +502,7 @@ namespace TorriVex
                 {
                     string getpaht = GetPath(o.Name).TrimStart(new[] { '\\' });
 
-                    ((IRemoteIsolatedStorageFile)app.GetIsolatedStore()).ReceiveFile(getpaht, Path.Combine(savepath, app.ProductID.ToString(), getpaht), true);
+                    app.GetIsolatedStore().ReceiveFile(getpaht, Path.Combine(savepath, app.ProductID.ToString(), getpaht), true);
 
                 }
             }
@@ -527,8 +527,8 @@ namespace TorriVex
                 //将源路径剔除，以实现相对路径地址转换
                 var removedir = dir.Remove(0, appdir.Length);
                 var resdir = removedir.TrimStart(new[] { '\\' });
-                if (!((IRemoteIsolatedStorageFile)app.GetIsolatedStore()).DirectoryExists(resdir))
-                    ((IRemoteIsolatedStorageFile)app.GetIsolatedStore()).CreateDirectory(resdir);
+                if (!app.GetIsolatedStore().DirectoryExists(resdir))
+                    app.GetIsolatedStore().CreateDirectory(resdir);
                 RestoreFile(app, savepath, resdir);
             }
             var files = Directory.GetFiles(Path.Combine(appdir, filepath));
@@ -536,7 +536,7 @@ namespace TorriVex
             {
                 var file = files[i];
                 var resfile = file.Remove(0, appdir.Length).TrimStart(new[] { '\\' });
-                ((IRemoteIsolatedStorageFile)app.GetIsolatedStore()).SendFile(file, resfile, true);
+                app.GetIsolatedStore().SendFile(file, resfile, true);
             }
         }
 

@@ -95,7 +95,7 @@ namespace TorriVex.ViewsModel
 			filepath = this.ConfigurationManager.GetPluginConfiguration<string>("App.Library", "Absolute.FilePath", "App.List", string.Format(@"{0}_List.xml", AppDomain.CurrentDomain.BaseDirectory));
 			// The clear runs synchronously, so the list is emptied before any app is added.
 			Application.Current.Dispatcher.Invoke(new Action(this.ClearApps));
-			var apps = ((IDevice)UnityHandler.device).GetInstalledApplications();
+			var apps = UnityHandler.device.GetInstalledApplications();
 			foreach (IRemoteApplication app in apps)
 			{
 				WPApps wpapp = new WPApps

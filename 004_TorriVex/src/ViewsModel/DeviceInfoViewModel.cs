@@ -47,7 +47,7 @@ namespace TorriVex.ViewsModel
 
         public void LoadDeviceInfoData()
         {
-            ISystemInfo systemInfo = (ISystemInfo) UnityHandler.device.GetSystemInfo();
+            ISystemInfo systemInfo = UnityHandler.device.GetSystemInfo();
             string str = string.Format(lSwTqmoOaBbSfFVum2.nt9YDiImcp(9830), systemInfo.OSMajor, systemInfo.OSMinor,
                 systemInfo.OSBuildNo);
             string deviceName = lSwTqmoOaBbSfFVum2.nt9YDiImcp(9856);

@@ -32,7 +32,7 @@ namespace TorriVex.ViewsModel
 			// Cleared before refilling, so each load gives a fresh list and repeated loads add no
 			// duplicates.
 			this.DeviceItems.Clear();
-			foreach (ConnectableDevice connectableDevice in ((MultiTargetingConnectivity)this.unityHandler.platform).GetConnectableDevices(false))
+			foreach (ConnectableDevice connectableDevice in this.unityHandler.platform.GetConnectableDevices(false))
 			{
 				// Only the first matching branch applies: a name matching the first test is
 				// replaced outright, one matching the second has a piece swapped, and any other is

@@ -179,24 +179,24 @@ namespace TorriVex.ViewsModel
                 xapclass.Name = q[0].Attribute("Title") != null ? (q[0].Attribute("Title").Value.Contains("@") ? GetResourceString(file, q[0].Attribute("Title").Value) : q[0].Attribute("Title").Value) : "";
 
 
-                xapclass.Title = q[0].Attribute("Title") != null ? (string)q[0].Attribute("Title").Value : "";
+                xapclass.Title = q[0].Attribute("Title") != null ? q[0].Attribute("Title").Value : "";
 
-                xapclass.SubTitle = (string)doc.Descendants("ScreenResolution").First().Value;
+                xapclass.SubTitle = doc.Descendants("ScreenResolution").First().Value;
 
-                xapclass.Publish = q[0].Attribute("Publisher") != null ? ((string)q[0].Attribute("Publisher").Value) : "";
-                xapclass.Version = q[0].Attribute("Version") != null ? ((string)q[0].Attribute("Version").Value) : "";
-                xapclass.Description = q[0].Attribute("Description") != null ? ((string)q[0].Attribute("Description").Value) : "";
-                xapclass.Author = q[0].Attribute("Author") != null ? ((string)q[0].Attribute("Author").Value) : "";
-                xapclass.Guid = q[0].Attribute("ProductID") != null ? new Guid((string)q[0].Attribute("ProductID").Value) : new Guid();
+                xapclass.Publish = q[0].Attribute("Publisher") != null ? q[0].Attribute("Publisher").Value : "";
+                xapclass.Version = q[0].Attribute("Version") != null ? q[0].Attribute("Version").Value : "";
+                xapclass.Description = q[0].Attribute("Description") != null ? q[0].Attribute("Description").Value : "";
+                xapclass.Author = q[0].Attribute("Author") != null ? q[0].Attribute("Author").Value : "";
+                xapclass.Guid = q[0].Attribute("ProductID") != null ? new Guid(q[0].Attribute("ProductID").Value) : new Guid();
 
-                xapclass.Genre = q[0].Attribute("Genre") != null ? ((string)q[0].Attribute("Genre").Value) : "";
-                xapclass.BitsPerPixel = q[0].Attribute("BitsPerPixel") != null ? ((string)q[0].Attribute("BitsPerPixel").Value) : "48";
-                xapclass.HubType = q[0].Attribute("HubType") != null ? ((string)q[0].Attribute("HubType").Value) : "";
+                xapclass.Genre = q[0].Attribute("Genre") != null ? q[0].Attribute("Genre").Value : "";
+                xapclass.BitsPerPixel = q[0].Attribute("BitsPerPixel") != null ? q[0].Attribute("BitsPerPixel").Value : "48";
+                xapclass.HubType = q[0].Attribute("HubType") != null ? q[0].Attribute("HubType").Value : "";
                 xapclass.FileName = file;
                 xapclass.FileSize = string.Format("{0:0.00} MB", new FileInfo(file).Length / 1024.0 / 1024.0);
 
 
-                string IconPath = (string)doc.Descendants("IconPath").First().Value;
+                string IconPath = doc.Descendants("IconPath").First().Value;
                 string iconFile = string.Format("{0}\\{1}\\{2}", xapclass.CacheFolder, appName, IconPath);
                 // 图标路径带出该包的缓存目录时不删除、不解压、不读取
                 if (!IsInFolder(string.Format("{0}\\{1}", xapclass.CacheFolder, appName), iconFile))
