@@ -113,18 +113,17 @@ namespace TorriVex
         /// </summary>
         public static string GetPath(string path)
         {
-            string spath = path;
             // Contains matches the marker anywhere in the path, but the cut always drops the first
             // INT_L characters. The result is right only when the marker begins the path:
             // "IsolatedStore\Data\a.txt" gives "Data\a.txt".
-            if(spath.Contains(StrINT))
-                return spath.Substring(INT_L);
+            if(path.Contains(StrINT))
+                return path.Substring(INT_L);
 
             // Any path without the "IsolatedStore\" marker is cut after the
             // "%FOLDERID_APPID_ISOROOT%\" marker. If that marker is missing too, IndexOf returns
             // -1, so the start is XAP_L - 1 and the cut drops that many leading characters instead
             // of throwing.
-            return spath.Substring((spath.IndexOf(StrISOROOT) + XAP_L));
+            return path.Substring((path.IndexOf(StrISOROOT) + XAP_L));
         }
 
         public static BitmapImage GetFileType(bool file, string filename)

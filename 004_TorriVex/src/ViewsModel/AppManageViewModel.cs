@@ -103,10 +103,9 @@ namespace TorriVex.ViewsModel
 					Guid = app.ProductID,
 					WPapp = app
 				};
-				string cacheFolder = filepath;
 				// Invoke waits for each app in turn, so every item has been added before AppSort
 				// queues the sort.
-				Application.Current.Dispatcher.Invoke(new Action(() => this.LoadAppInfo(app, wpapp, cacheFolder)));
+				Application.Current.Dispatcher.Invoke(new Action(() => this.LoadAppInfo(app, wpapp, filepath)));
 			}
 			this.AppSort();
 			isLoad = true;
@@ -228,8 +227,7 @@ namespace TorriVex.ViewsModel
 			}
 			foreach (IRemoteFileInfo fileinfo in remotelist)
 			{
-				IRemoteFileInfo file = fileinfo;
-				Application.Current.Dispatcher.BeginInvoke(new Action(() => this.AddFile(file)));
+				Application.Current.Dispatcher.BeginInvoke(new Action(() => this.AddFile(fileinfo)));
 			}
 		}
 
