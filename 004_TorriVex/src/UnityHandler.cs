@@ -126,20 +126,20 @@ namespace TorriVex
             return path.Substring((path.IndexOf(StrISOROOT) + XAP_L));
         }
 
-        public static BitmapImage GetFileType(bool file, string filename)
+        public static BitmapImage GetFileType(bool isDirectory, string filename)
         {
-            if (file)
+            if (isDirectory)
             {
                 return new BitmapImage(new Uri("/Icons/DirIcon.png", UriKind.Relative));
             }
 
-            string sfile = Path.GetExtension(filename);
+            string extension = Path.GetExtension(filename);
 
             // Files with the ".con" extension get the text icon.
-            if (sfile == ".con")
+            if (extension == ".con")
                 return new BitmapImage(new Uri("/Icons/office-file-document-text-icon.png", UriKind.Relative));
 
-            switch (sfile)
+            switch (extension)
             {
                 case ".mp3":
                     return new BitmapImage(new Uri("/Icons/music_icon.png", UriKind.Relative));
@@ -286,12 +286,12 @@ namespace TorriVex
         {
             // The guid comes back from the string that Run(Guid) passed, so the argument must
             // parse as a Guid. That parse happens outside the try block.
-            Guid guidstr =new Guid(e.Argument.ToString());
+            Guid guid =new Guid(e.Argument.ToString());
             try
             {
-                if (device.IsApplicationInstalled(guidstr))
+                if (device.IsApplicationInstalled(guid))
                 {
-                    IRemoteApplication app = device.GetApplication(guidstr);
+                    IRemoteApplication app = device.GetApplication(guid);
                     app.Uninstall();
                     e.Result = "True";
                 }
@@ -483,23 +483,23 @@ namespace TorriVex
             }
 
             Directory.CreateDirectory(Path.Combine(savepath, app.ProductID.ToString()));
-            foreach (IRemoteFileInfo o in dirorfilelist)
+            foreach (IRemoteFileInfo entry in dirorfilelist)
             {
-                if (o.IsDirectory())
+                if (entry.IsDirectory())
                 {
                     // The folder must exist before the recursive call, because ReceiveFile writes
                     // into it and does not create parent folders here. GetPath keeps a leading
                     // backslash, which is trimmed so the folder lands under savepath\ProductID.
-                    Directory.CreateDirectory(Path.Combine(savepath, app.ProductID.ToString(), GetPath(o.Name).TrimStart(new[] { '\\' })));
+                    Directory.CreateDirectory(Path.Combine(savepath, app.ProductID.ToString(), GetPath(entry.Name).TrimStart(new[] { '\\' })));
                     // The child listing is asked for by its path relative to the store root, with
                     // the leading backslash trimmed. The same relative path names the local folder
                     // made just above, so the PC copy keeps the phone's tree under
                     // savepath\ProductID.
-                    BackupFiles(app, savepath, GetPath(o.Name).TrimStart(new[] { '\\' }));
+                    BackupFiles(app, savepath, GetPath(entry.Name).TrimStart(new[] { '\\' }));
                 }
                 else
                 {
-                    string getpaht = GetPath(o.Name).TrimStart(new[] { '\\' });
+                    string getpaht = GetPath(entry.Name).TrimStart(new[] { '\\' });
 
                     app.GetIsolatedStore().ReceiveFile(getpaht, Path.Combine(savepath, app.ProductID.ToString(), getpaht), true);
 

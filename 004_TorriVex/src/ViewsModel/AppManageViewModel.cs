@@ -193,22 +193,22 @@ namespace TorriVex.ViewsModel
 
 		private void SortAscending()
 		{
-			IOrderedEnumerable<WPApps> p = from e in this.WPAppsItems
+			IOrderedEnumerable<WPApps> sorted = from e in this.WPAppsItems
 				orderby e.Guid
 				select e;
 			// The collection is replaced rather than re-sorted in place, so the binding to
 			// WPAppsItems is told of the new list.
-			this.WPAppsItems = new System.Collections.ObjectModel.ObservableCollection<WPApps>(p);
+			this.WPAppsItems = new System.Collections.ObjectModel.ObservableCollection<WPApps>(sorted);
 			this.OnPropertyChanged("WPAppsItems");
 			this.isSortDescending = false;
 		}
 
 		private void SortDescending()
 		{
-			IOrderedEnumerable<WPApps> p = from e in this.WPAppsItems
+			IOrderedEnumerable<WPApps> sorted = from e in this.WPAppsItems
 				orderby e.Guid descending
 				select e;
-			this.WPAppsItems = new System.Collections.ObjectModel.ObservableCollection<WPApps>(p);
+			this.WPAppsItems = new System.Collections.ObjectModel.ObservableCollection<WPApps>(sorted);
 			this.OnPropertyChanged("WPAppsItems");
 			this.isSortDescending = true;
 		}

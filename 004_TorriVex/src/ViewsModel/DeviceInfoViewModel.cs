@@ -48,7 +48,7 @@ namespace TorriVex.ViewsModel
         public void LoadDeviceInfoData()
         {
             ISystemInfo systemInfo = UnityHandler.device.GetSystemInfo();
-            string str = string.Format(lSwTqmoOaBbSfFVum2.nt9YDiImcp(9830), systemInfo.OSMajor, systemInfo.OSMinor,
+            string version = string.Format(lSwTqmoOaBbSfFVum2.nt9YDiImcp(9830), systemInfo.OSMajor, systemInfo.OSMinor,
                 systemInfo.OSBuildNo);
             string deviceName = lSwTqmoOaBbSfFVum2.nt9YDiImcp(9856);
             string model = lSwTqmoOaBbSfFVum2.nt9YDiImcp(9886);
@@ -100,7 +100,7 @@ namespace TorriVex.ViewsModel
             // places; for example 536870912 bytes becomes 512.00.
             deviceInfo.AvailPhys = Math.Round((double) systemInfo.AvailPhys/1024/1024, 2);
             deviceInfo.TotalPhys = Math.Round((double) systemInfo.TotalPhys/1024/1024, 2);
-            deviceInfo.Version = str;
+            deviceInfo.Version = version;
             deviceInfo.CoreType = systemInfo.ProcessorArchitecture;
             deviceInfo.CoreNum = systemInfo.NumberOfProcessors;
 

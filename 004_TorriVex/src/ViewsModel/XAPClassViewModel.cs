@@ -119,7 +119,7 @@ namespace TorriVex.ViewsModel
                     }
                 }
 
-                string outPutFile2 = resourceString;
+                string text = resourceString;
 
                 IntPtr fileHandle = LoadLibraryExW(libraryPath, IntPtr.Zero, LOAD_LIBRARY_AS_DATAFILE | LOAD_LIBRARY_AS_IMAGE_RESOURCE);
 
@@ -130,11 +130,11 @@ namespace TorriVex.ViewsModel
 
                 if (result != 0)
                 {
-                    outPutFile2 = Encoding.Unicode.GetString(buffer).Replace("\0", "");
+                    text = Encoding.Unicode.GetString(buffer).Replace("\0", "");
                 }
                 FreeLibrary(fileHandle);
 
-                return outPutFile2;
+                return text;
             }
             catch
             {
@@ -170,28 +170,28 @@ namespace TorriVex.ViewsModel
 
                 System.Xml.Linq.XDocument doc = System.Xml.Linq.XDocument.Load(string.Format("{0}\\{1}\\WMAppManifest.xml", xapclass.CacheFolder, appName));
 
-                var q = doc.Descendants("App").ToList();
+                var apps = doc.Descendants("App").ToList();
 
                 xapclass.PlatformVersion = doc.Root.Attribute("TargetPlatformVersion").Value;
 
 
 
-                xapclass.Name = q[0].Attribute("Title") != null ? (q[0].Attribute("Title").Value.Contains("@") ? GetResourceString(file, q[0].Attribute("Title").Value) : q[0].Attribute("Title").Value) : "";
+                xapclass.Name = apps[0].Attribute("Title") != null ? (apps[0].Attribute("Title").Value.Contains("@") ? GetResourceString(file, apps[0].Attribute("Title").Value) : apps[0].Attribute("Title").Value) : "";
 
 
-                xapclass.Title = q[0].Attribute("Title") != null ? q[0].Attribute("Title").Value : "";
+                xapclass.Title = apps[0].Attribute("Title") != null ? apps[0].Attribute("Title").Value : "";
 
                 xapclass.SubTitle = doc.Descendants("ScreenResolution").First().Value;
 
-                xapclass.Publish = q[0].Attribute("Publisher") != null ? q[0].Attribute("Publisher").Value : "";
-                xapclass.Version = q[0].Attribute("Version") != null ? q[0].Attribute("Version").Value : "";
-                xapclass.Description = q[0].Attribute("Description") != null ? q[0].Attribute("Description").Value : "";
-                xapclass.Author = q[0].Attribute("Author") != null ? q[0].Attribute("Author").Value : "";
-                xapclass.Guid = q[0].Attribute("ProductID") != null ? new Guid(q[0].Attribute("ProductID").Value) : new Guid();
+                xapclass.Publish = apps[0].Attribute("Publisher") != null ? apps[0].Attribute("Publisher").Value : "";
+                xapclass.Version = apps[0].Attribute("Version") != null ? apps[0].Attribute("Version").Value : "";
+                xapclass.Description = apps[0].Attribute("Description") != null ? apps[0].Attribute("Description").Value : "";
+                xapclass.Author = apps[0].Attribute("Author") != null ? apps[0].Attribute("Author").Value : "";
+                xapclass.Guid = apps[0].Attribute("ProductID") != null ? new Guid(apps[0].Attribute("ProductID").Value) : new Guid();
 
-                xapclass.Genre = q[0].Attribute("Genre") != null ? q[0].Attribute("Genre").Value : "";
-                xapclass.BitsPerPixel = q[0].Attribute("BitsPerPixel") != null ? q[0].Attribute("BitsPerPixel").Value : "48";
-                xapclass.HubType = q[0].Attribute("HubType") != null ? q[0].Attribute("HubType").Value : "";
+                xapclass.Genre = apps[0].Attribute("Genre") != null ? apps[0].Attribute("Genre").Value : "";
+                xapclass.BitsPerPixel = apps[0].Attribute("BitsPerPixel") != null ? apps[0].Attribute("BitsPerPixel").Value : "48";
+                xapclass.HubType = apps[0].Attribute("HubType") != null ? apps[0].Attribute("HubType").Value : "";
                 xapclass.FileName = file;
                 xapclass.FileSize = string.Format("{0:0.00} MB", new FileInfo(file).Length / 1024.0 / 1024.0);
 
@@ -267,13 +267,13 @@ namespace TorriVex.ViewsModel
             }
         }
 
-        private BitmapImage ReadFileAsMemoryStream(string f)
+        private BitmapImage ReadFileAsMemoryStream(string path)
         {
             byte[] buffer;
 
-            using (BinaryReader binReader = new BinaryReader(File.Open(f, FileMode.Open)))
+            using (BinaryReader binReader = new BinaryReader(File.Open(path, FileMode.Open)))
             {
-                FileInfo fileInfo = new FileInfo(f);
+                FileInfo fileInfo = new FileInfo(path);
 
 
                 buffer = binReader.ReadBytes((int)fileInfo.Length);
@@ -322,9 +322,9 @@ namespace TorriVex.ViewsModel
         }
         bool IsContains(string filename)
         {
-            foreach (var q in XAPItems)
+            foreach (var item in XAPItems)
             {
-                if (q.FileName == filename)
+                if (item.FileName == filename)
                 {
                     return true;
                 }

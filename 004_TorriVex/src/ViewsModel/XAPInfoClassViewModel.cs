@@ -130,10 +130,10 @@ namespace TorriVex.ViewsModel
         private void Notify(string prop)
         {
             // The local copy keeps a handler removed after the check from causing a null call.
-            var temp = PropertyChanged;
-            if (temp != null)
+            var handler = PropertyChanged;
+            if (handler != null)
             {
-                temp(this, new PropertyChangedEventArgs(prop));
+                handler(this, new PropertyChangedEventArgs(prop));
             }
         }
     }
