@@ -170,22 +170,21 @@ namespace TorriVex.ViewsModel
             }
         }
 
-        private string _hwrListPath;
+        private string _xmlPath;
         /// <summary>
-        /// The public name and the backing field differ, so the event must carry "XMLPath", the
-        /// name bindings use, not the field's name.
+        /// The event must carry "XMLPath", the name bindings use.
         /// </summary>
         public string XMLPath
         {
             get
             {
-                return this._hwrListPath;
+                return this._xmlPath;
             }
             set
             {
-                if(value == this._hwrListPath)
+                if(value == this._xmlPath)
                     return;
-                this._hwrListPath = value;
+                this._xmlPath = value;
                 this.NotifyPropertyChanged("XMLPath");
             }
         }
