@@ -321,11 +321,11 @@ namespace BravatoHelper
         /// </param>
         private void MainWindow_OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            ICore file;
-            file = DefaultCore.Instance;
+            ICore core;
+            core = DefaultCore.Instance;
             // Plugins are unloaded before Shutdown, which ends the application even while other
             // windows, such as AdShowPage, are open.
-            file.UnloadPlugins();
+            core.UnloadPlugins();
 
             Application.Current.Shutdown();
         }

@@ -17,7 +17,7 @@ namespace FirstFloor.ModernUI.App.Content
     {
         private IConfigurationManager configManager;
         //定义一个标识位
-        private bool isf = true;
+        private bool isFirstLoad = true;
 
         public SettingsAppearance()
         {
@@ -40,7 +40,7 @@ namespace FirstFloor.ModernUI.App.Content
         {
             // Loaded fires every time the control re-enters the visual tree, so the saved colour
             // is applied only on the first load.
-            if (isf)
+            if (isFirstLoad)
             {
                 // Expects decimal "R,G,B". Empty parts are dropped, so "27,,161,226" still gives
                 // 27, 161, 226. Fewer than three parts or values above 255 throw.
@@ -48,7 +48,7 @@ namespace FirstFloor.ModernUI.App.Content
                 AppearanceManager.Current.AccentColor = Color.FromRgb(Convert.ToByte(elementColor[0]), Convert.ToByte(elementColor[1]), Convert.ToByte(elementColor[2]));
                 // Cleared only after a successful apply, so a failed parse is retried on the next
                 // load.
-                isf = false;
+                isFirstLoad = false;
             }
         }
     }
