@@ -77,7 +77,7 @@ namespace BravatoHelper
                 this.Dispatcher);
 
             // If the setting is missing, the page is shown.
-            if (this.configManager.GetCoreConfiguration("ShowNotifications", true))
+            if (this.configManager.GetCoreConfiguration(DefConfigurationKey.D_isTipShow, true))
             {
                 new AdShowPage().Show();
             }
