@@ -130,32 +130,32 @@ namespace PelroRia
         /// </summary>
         void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            FileStream f = null;
+            FileStream fs = null;
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < this.list_file.Items.Count; i++)
             {
-                string p = null;
-                Dispatcher.Invoke(new Action(() => p = this.list_file.Items[i].ToString()), DispatcherPriority.Send, new object[0]);
+                string path = null;
+                Dispatcher.Invoke(new Action(() => path = this.list_file.Items[i].ToString()), DispatcherPriority.Send, new object[0]);
                 // Each file gets a block framed by separator lines and blank lines, so appended
                 // reports stay readable.
                 sb.Append(Environment.NewLine);
                 sb.Append("========================================" + Environment.NewLine);
-                Dispatcher.Invoke(new Action(() => sb.Append(string.Format("文件路径：{0}" + Environment.NewLine, System.IO.Path.GetFileName(p)))), new object[0]);
+                Dispatcher.Invoke(new Action(() => sb.Append(string.Format("文件路径：{0}" + Environment.NewLine, System.IO.Path.GetFileName(path)))), new object[0]);
                 CRC32 crc32 = new CRC32();
                 uint crc = 0;
-                f = new FileStream(p, FileMode.Open, FileAccess.Read, FileShare.Read, 8192);
-                try { crc = crc32.GetCrc32(f); } catch { f.Close(); throw; }
-                sb.Append(string.Format("文件大小：{0}" + Environment.NewLine, f.Length));
+                fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 8192);
+                try { crc = crc32.GetCrc32(fs); } catch { fs.Close(); throw; }
+                sb.Append(string.Format("文件大小：{0}" + Environment.NewLine, fs.Length));
                 sb.Append(string.Format("文件CRC32值：{0}" + Environment.NewLine, crc));
-                f.Close();
-                sb.Append(string.Format("文件MD5值：{0}" + Environment.NewLine, Hash.HashFile(p, "MD5")));
-                f.Close();
-                sb.Append(string.Format("文件SHA1值：{0}" + Environment.NewLine, Hash.HashFile(p, "SHA1")));
+                fs.Close();
+                sb.Append(string.Format("文件MD5值：{0}" + Environment.NewLine, Hash.HashFile(path, "MD5")));
+                fs.Close();
+                sb.Append(string.Format("文件SHA1值：{0}" + Environment.NewLine, Hash.HashFile(path, "SHA1")));
                 sb.Append("========================================" + Environment.NewLine);
                 sb.Append(Environment.NewLine);
                 sb.Append(Environment.NewLine);
                 Dispatcher.Invoke(new Action(() => pb_show.Value = i), new object[0]);
-                f.Close();
+                fs.Close();
             }
             // The true argument appends the report to the chosen file instead of overwriting it.
             // The file dialog only passes back a path here, and the writer creates the file if it

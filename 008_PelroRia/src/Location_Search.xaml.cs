@@ -61,7 +61,7 @@ namespace PelroRia
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void TrunkCheckBox_Click(object sender, RoutedEventArgs e)
+        void btn_select_Click(object sender, RoutedEventArgs e)
         {
             // 进行查询
             viewModel.LoadLocaInfo(new LocaInfo() { AreaCode = this.txt_locaCode.Text, AreaNameZH = this.txt_locaName.Text });

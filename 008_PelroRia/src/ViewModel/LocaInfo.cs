@@ -83,18 +83,18 @@ namespace PelroRia.ViewModel
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnPropertyChanged(string e)
+        private void OnPropertyChanged(string propertyName)
         {
             // Copying the field first keeps the null check and the call on the same delegate even
             // if another thread unsubscribes in between.
             System.ComponentModel.PropertyChangedEventHandler handler = propertyChanged;
             if (handler != null)
             {
-                handler((object)this, new System.ComponentModel.PropertyChangedEventArgs(e));
+                handler((object)this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool AreStringsDifferent(object e, object i) { return (string)(e) != (string)(i); }
+        internal static bool AreStringsDifferent(object newValue, object oldValue) { return (string)(newValue) != (string)(oldValue); }
     }
 }

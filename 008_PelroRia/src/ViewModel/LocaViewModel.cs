@@ -50,12 +50,12 @@ namespace PelroRia.ViewModel
             // otherwise the stream is null and XDocument.Load throws.
             var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("PelroRia.Loca.xml");
 
-            var xm = XDocument.Load(stream);
+            var document = XDocument.Load(stream);
             stream.Dispose();
 
             // Each Loca element is read by position: child 1 is the English name, 2 the Chinese
             // name, 3 the continent; fewer than four children throws.
-            List<XElement> elements = xm.Descendants((XName)"Loca").ToList();
+            List<XElement> elements = document.Descendants((XName)"Loca").ToList();
 
             // A null filter, or one with both code and Chinese name empty, lists every entry.
             if (loca == null || (string.IsNullOrEmpty(loca.AreaCode) && string.IsNullOrEmpty(loca.AreaNameZH)))
