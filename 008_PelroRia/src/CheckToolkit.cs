@@ -208,8 +208,7 @@ namespace PelroRia
             {
                 foreach (string file_show in openFileDialog.FileNames)
                 {
-                    string s = file_show;
-                    this.list_file.Items.Add(s);
+                    this.list_file.Items.Add(file_show);
                 }
                 btn_out.IsEnabled = true;
 

@@ -90,7 +90,7 @@ namespace PelroRia.ViewModel
             System.ComponentModel.PropertyChangedEventHandler handler = propertyChanged;
             if (handler != null)
             {
-                handler((object)this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+                handler(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }
         }
 
