@@ -847,7 +847,7 @@ BuildNumber = 0)]
       this.txt_status.Text = "正在备份应用!";
       // Status messages from the handler go to txt_status for the length of the job and are
       // detached in the completion callback.
-      this.unityHandler.StatusMessage += new UnityHandler.FlashDllCallerMessageEventHandler(this.unityHandler_StatusMessage);
+      this.unityHandler.StatusMessage += new UnityHandler.BgWorkMessageEventHandler(this.unityHandler_StatusMessage);
       this.unityHandler.BgWorker = new BackgroundWorker();
       this.unityHandler.BgWorker.RunWorkerCompleted += this.Backup_RunWorkerCompleted;
 
@@ -883,7 +883,7 @@ BuildNumber = 0)]
 
       this.unityHandler.BgWorker.RunWorkerCompleted -= this.Backup_RunWorkerCompleted;
       // The handler is detached again, so a later backup or restore does not subscribe it twice.
-      this.unityHandler.StatusMessage -= new UnityHandler.FlashDllCallerMessageEventHandler(this.unityHandler_StatusMessage);
+      this.unityHandler.StatusMessage -= new UnityHandler.BgWorkMessageEventHandler(this.unityHandler_StatusMessage);
       this.unityHandler.BgWorker.Dispose();
       // BgWorker is cleared, so this finished worker is not reused.
       this.unityHandler.BgWorker = null;
@@ -906,7 +906,7 @@ BuildNumber = 0)]
       this.IsEnabled = false;
       this.pb_loadshow.Visibility = Visibility.Visible;
       this.txt_status.Text = "正在还原该应用!";
-      this.unityHandler.StatusMessage += new UnityHandler.FlashDllCallerMessageEventHandler(this.unityHandler_StatusMessage);
+      this.unityHandler.StatusMessage += new UnityHandler.BgWorkMessageEventHandler(this.unityHandler_StatusMessage);
       this.unityHandler.BgWorker = new BackgroundWorker();
       this.unityHandler.BgWorker.RunWorkerCompleted += this.Restore_RunWorkerCompleted;
 
@@ -928,7 +928,7 @@ BuildNumber = 0)]
       this.IsEnabled = true;
       this.pb_loadshow.Visibility = Visibility.Collapsed;
 
-      this.unityHandler.StatusMessage -= new UnityHandler.FlashDllCallerMessageEventHandler(this.unityHandler_StatusMessage);
+      this.unityHandler.StatusMessage -= new UnityHandler.BgWorkMessageEventHandler(this.unityHandler_StatusMessage);
       this.unityHandler.BgWorker.RunWorkerCompleted -= this.Restore_RunWorkerCompleted;
       this.unityHandler.BgWorker.Dispose();
       this.unityHandler.BgWorker = null;

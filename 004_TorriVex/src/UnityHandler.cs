@@ -34,11 +34,9 @@ namespace TorriVex
 
         public delegate void BgWorkMessageEventHandler(object sender, string message);
 
-        public event FlashDllCallerMessageEventHandler StatusMessage;
+        public event BgWorkMessageEventHandler StatusMessage;
 
         public event DllProgressCallback DllProgressStatus;
-
-        public delegate void FlashDllCallerMessageEventHandler(object sender, string message);
 
         public bool InstallEnd;
 
