@@ -51,35 +51,35 @@ namespace PelroRia.ViewModel
             [MethodImpl(MethodImplOptions.NoInlining)]
             add
             {
-                System.ComponentModel.PropertyChangedEventHandler _original_; System.ComponentModel.PropertyChangedEventHandler _comparved_; System.ComponentModel.PropertyChangedEventHandler _changed_;
+                System.ComponentModel.PropertyChangedEventHandler _original_; System.ComponentModel.PropertyChangedEventHandler _comparand_; System.ComponentModel.PropertyChangedEventHandler _changed_;
                 _original_ = propertyChanged;
                 // Lock-free subscribe: build the combined delegate from a snapshot and publish it
                 // only if no other thread replaced the field meanwhile; otherwise retry with the
                 // newer list.
                 do
                 {
-                    _comparved_ = _original_;
-                    _changed_ = (System.ComponentModel.PropertyChangedEventHandler)System.Delegate.Combine(_comparved_, value);
-                    _original_ = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref propertyChanged, _changed_, _comparved_);
+                    _comparand_ = _original_;
+                    _changed_ = (System.ComponentModel.PropertyChangedEventHandler)System.Delegate.Combine(_comparand_, value);
+                    _original_ = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref propertyChanged, _changed_, _comparand_);
                 }
-                while ((object)_original_ != (object)_comparved_);
+                while ((object)_original_ != (object)_comparand_);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             remove
             {
-                System.ComponentModel.PropertyChangedEventHandler _original_; System.ComponentModel.PropertyChangedEventHandler _comparved_; System.ComponentModel.PropertyChangedEventHandler _changed_;
+                System.ComponentModel.PropertyChangedEventHandler _original_; System.ComponentModel.PropertyChangedEventHandler _comparand_; System.ComponentModel.PropertyChangedEventHandler _changed_;
 
                 _original_ = propertyChanged;
                 // Same retry loop as add; removing a handler that is not subscribed leaves the
                 // list unchanged.
                 do
                 {
-                    _comparved_ = _original_;
-                    _changed_ = (System.ComponentModel.PropertyChangedEventHandler)System.Delegate.Remove(_comparved_, value);
-                    _original_ = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref propertyChanged, _changed_, _comparved_);
+                    _comparand_ = _original_;
+                    _changed_ = (System.ComponentModel.PropertyChangedEventHandler)System.Delegate.Remove(_comparand_, value);
+                    _original_ = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref propertyChanged, _changed_, _comparand_);
                 }
-                while ((object)_original_ != (object)_comparved_);
+                while ((object)_original_ != (object)_comparand_);
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
