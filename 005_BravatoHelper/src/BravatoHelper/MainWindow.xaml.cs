@@ -100,8 +100,8 @@ namespace BravatoHelper
             // banners show it. With none, the banners stay as they are.
             if (this._notifications.Count > 0)
             {
-                // Line 110 can leave the index equal to Count, so it is wrapped here before it is
-                // read.
+                // The last tick's final increment can leave the index equal to Count, so it is
+                // wrapped here before it is read.
                 if (this._currentNotication >= this._notifications.Count)
                 {
                     this._currentNotication = 0;
