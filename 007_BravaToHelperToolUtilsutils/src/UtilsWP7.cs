@@ -39,7 +39,7 @@ namespace BravaToHelperToolUtils.utils
             BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
             // The private field is looked up by name, so if the wrapper type has no such field,
             // or there is no wrapper, this returns null and no file is deleted.
-            FieldInfo info = typeof(RemoteIsolatedStorageFileObject).GetField("_remoteIsolatedStorageFile", flags);;
+            FieldInfo info = typeof(RemoteIsolatedStorageFileObject).GetField("_remoteIsolatedStorageFile", flags);
 
             if (null != info && null != wrapperObj)
             {

@@ -38,7 +38,7 @@ namespace PelroRia
             InitializeComponent();
             this.BackgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BackgroundWorker_RunWorkerCompleted);
             // Progress is set directly through Dispatcher.Invoke, not through ReportProgress.
-            this.BackgroundWorker.WorkerReportsProgress = true; ;
+            this.BackgroundWorker.WorkerReportsProgress = true;
 
         }
 
